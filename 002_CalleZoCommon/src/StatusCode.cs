@@ -1,0 +1,12 @@
+namespace CalleZo.Common
+{
+    public enum StatusCode
+    {
+        /// <summary>
+        /// Zero means success and any non-zero value failure, matching process exit code
+        /// conventions.
+        /// </summary>
+        OK = 0,
+        Failure = 1
+    }
+}
