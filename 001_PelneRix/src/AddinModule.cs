@@ -10,7 +10,6 @@ namespace PelneRix
     using CalleZo.Cryptography;
     using CalleZo.IxteTro.Interval;
     using CalleZo.IxteTro.Registration;
-    using CalleZo.PostReportingProcessing.Message;
     using CalleZo.PostReportingProcessing.OutboxBackgroundProcessor;
     using PelneRix.Properties;
     using CalleZo.ReportSuspiciousEmail.ProcessingManager;
@@ -131,7 +130,7 @@ namespace PelneRix
                     // The armor getter throws if the default address is empty. The catch below
                     // then logs that as a registration exception.
                     LoggingUtil.LogDebug("Registration required for user armor " + OutlookDefaultEmailAddressArmor + ". Registering now.");
-                    StatusResult doCheckInStatusResult = registrationCheckIn.DoCheckIn(doAsynchronously: false);
+                    StatusResult doCheckInStatusResult = registrationCheckIn.DoCheckIn(incrementC1: false);
                     if (doCheckInStatusResult.StatusCode != StatusCode.Success)
                     {
                         doCheckInStatusResult.LogErrorAndOrExceptionMessage("Doing Register AddIn", "");
@@ -779,7 +778,7 @@ namespace PelneRix
         {
             try
             {
-                StatusResult doCheckInStatusResult = intervalCheckIn.DoCheckIn(doAsynchronously: false);
+                StatusResult doCheckInStatusResult = intervalCheckIn.DoCheckIn(incrementC1: false);
                 if (doCheckInStatusResult.StatusCode != StatusCode.Success)
                 {
                     doCheckInStatusResult.LogErrorAndOrExceptionMessage("Do Interval CheckIn", "");

@@ -32,7 +32,7 @@ namespace PelneRix
     /// <summary>
     /// Class processes an email that the Add-in has identified as a possible scenario email.
     /// </summary>
-    public class ScenarioEmailProcessor
+    public class ScenarioEmailProcessor : CalleZo.FenvaVioScenarioEmailProcessing.Interfaces.IScenarioEmailProcessor
     {
         #region Declarations
         /// <summary>

@@ -18,7 +18,7 @@ namespace PelneRix
     /// <summary>
     /// Class,encapsulating the processing of a <b>suspicious email</b>.
     /// </summary>
-    public class SuspiciousEmailProcessor
+    public class SuspiciousEmailProcessor : CalleZo.ReportSuspiciousEmail.ProcessingManager.ISuspiciousEmailProcessor
     {
         #region private fields
 

@@ -7,6 +7,11 @@ namespace CalleZo.Common
         /// conventions.
         /// </summary>
         OK = 0,
-        Failure = 1
+        Failure = 1,
+        Success = OK,
+        Normal = OK,
+        Fail = Failure,
+        Error = Failure,
+        ExceptionOccurred = Failure
     }
 }

@@ -7,6 +7,7 @@ using CalleZo.ConfigurationManagement;
 using Microsoft.Office.Interop.Outlook;
 using CalleZo.Common.Logging;
 using CalleZo.Common.Utilities;
+using CalleZo.Redemption;
 
 namespace CalleZo.ReportSuspiciousEmail
 {

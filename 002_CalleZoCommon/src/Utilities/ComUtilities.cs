@@ -13,7 +13,7 @@ namespace CalleZo.Common.Utilities
         /// Call Marshal.ReleaseComObject to decrement the RCW count on the COM interface.
         /// </summary>
         /// <param name="comObject">Definitely interop parameters.</param>
-        public static void ReleaseComObject(object comObject)
+        public static void ReleaseComObject(this object comObject)
         {
             // Null is accepted and ignored, so callers can release optional objects without
             // checking first.

@@ -19,6 +19,10 @@ namespace CalleZo.Common.Logging.Constants
         /// Combines both outputs as one choice rather than flags, so values cannot be OR'd
         /// together.
         /// </summary>
-        EventLogAndTrace
+        EventLogAndTrace,
+        None = Off,
+        DisplayMessage = EventLog,
+        FileLogging = Trace,
+        FileAndDisplayLogging = EventLogAndTrace
     }
 }
