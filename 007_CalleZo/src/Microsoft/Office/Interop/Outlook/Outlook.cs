@@ -3,7 +3,7 @@ namespace Microsoft.Office.Interop.Outlook
     using System.Runtime.InteropServices;
 
     /// <summary>
-    /// Only the two members this program reads are declared; the DispIds tie them to the real
+    /// Only the members this program reads are declared; the DispIds tie them to the real
     /// Outlook folder interface.
     /// </summary>
     [ComImport()]
