@@ -1,4 +1,11 @@
+using System;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using CalleZo.Common;
 using CalleZo.ConfigurationManagement;
 using Xunit;
 
@@ -6,6 +13,8 @@ namespace PelneRix.Tests
 {
     public class ConfigurationTests
     {
+        private static ConfigurationManager Configuration => ConfigurationManager.Instance;
+
         [Fact]
         public void UpdatedAndIncrementedUserSettingsSurviveANewLoad()
         {
@@ -18,6 +27,161 @@ namespace PelneRix.Tests
             Assert.Equal(5, ConfigurationManager.Instance.UserSettings.GetSettingAsInt(Settings.c1, 0));
             Assert.Equal("de-DE", ConfigurationManager.Instance.UserSettings.GetSetting("LastCloseLanguage"));
             Assert.StartsWith(TestEnvironment.Root, TestEnvironment.UserSettingsPath);
+        }
+
+        [Fact]
+        public void HandMadeFilesAreReadBackThroughPathsAndTypedReads()
+        {
+            TestEnvironment.Configure(
+                settings: new { HeaderValidations_Subject = " TRUE ", HeaderValidations_Sender = "1", HeaderValidations_Recipient = "yes", EmailSections_Headers = "0", CheckInInterval = " 12 ", ScenarioPublicKey = "", ZipEnabled = (string)null },
+                userSettings: new { c2 = "many", RegDate = "2024-01-02" },
+                language: new { Checkbox2 = "Second box", Checkbox4 = (string)null });
+
+            var settings = Configuration.Settings;
+            Assert.True(settings.GetSettingAsBool("HeaderValidations/Subject", false));
+            Assert.True(settings.GetSettingAsBool("HeaderValidations/Sender", false));
+            Assert.True(settings.GetSettingAsBool("HeaderValidations/Recipient", true));
+            Assert.False(settings.GetSettingAsBool("HeaderValidations/Recipient", false));
+            Assert.False(settings.GetSettingAsBool("EmailSections/Headers", true));
+            Assert.Equal(12, settings.GetSettingAsInt(Settings.CheckInInterval, 24));
+            Assert.Equal(7, Configuration.UserSettings.GetSettingAsInt(Settings.c2, 7));
+            Assert.True(settings.DoesSettingExists("ScenarioPublicKey"));
+            Assert.Equal(string.Empty, settings.GetSetting("ScenarioPublicKey", "default"));
+            Assert.False(settings.DoesSettingExists("ZipEnabled"));
+            Assert.Equal("default", settings.GetSetting("ZipEnabled", "default"));
+            Assert.Equal("2024-01-02", Configuration.UserSettings.GetSetting(Settings.RegDate));
+            Assert.Equal("Second box", Configuration.Language.GetCheckboxText(2));
+            Assert.Equal(string.Empty, Configuration.Language.GetCheckboxText(4));
+            Assert.Equal(TestEnvironment.Armor, Configuration.OutlookDefaultEmailAddressArmor);
+        }
+
+        [Theory]
+        [InlineData("1", PostReportingAction.DeleteCurrentMailItem, ProxyType.DefaultCredentialsOnly)]
+        [InlineData("PermanentlyDeleteMailItem", PostReportingAction.PermanentlyDeleteMailItem, ProxyType.None)]
+        [InlineData("serverandportandbypassonlocal", PostReportingAction.None, ProxyType.ServerAndPortAndBypassOnLocal)]
+        [InlineData("", PostReportingAction.None, ProxyType.None)]
+        public void PostReportingActionAndProxyTypeAreReadByNameOrNumber(string value, PostReportingAction action, ProxyType proxyType)
+        {
+            TestEnvironment.Configure(settings: new { PostReportingAction = value }, userSettings: new { ProxyType = value });
+
+            Assert.Equal(action, Configuration.Settings.PostReportingAction);
+            Assert.Equal(proxyType, Configuration.UserSettings.ProxyType);
+        }
+
+        [Theory]
+        [InlineData("soc@example.com", "token", true)]
+        [InlineData("soc@example", "token", false)]
+        [InlineData("SOC <soc@example.com>", "token", false)]
+        [InlineData("", "token", false)]
+        [InlineData("soc@example.com", " ", false)]
+        [InlineData("soc@example.com", null, false)]
+        public void TheReportingAddressMustBeSmtpAndTheTokenSet(string address, string token, bool valid)
+        {
+            TestEnvironment.Configure(settings: new { ReportingEmailAddress = address, Token = token });
+
+            Assert.Equal(valid, Configuration.ValidateReportingEmailAddressAndToken());
+        }
+
+        [Fact]
+        public void AMissingSettingsFileFailsStartUpIntoItsFailureFileUntilItIsBack()
+        {
+            TestEnvironment.Configure();
+            var module = new AddinModule(TestEnvironment.NewOutlook(), TestEnvironment.UserAddress);
+            string failureFile = InitializationFailureMessageLogging.GetFileFullPathName("Failure to Load Configuration Values.txt");
+            try
+            {
+                File.Delete(TestEnvironment.SettingsPath);
+                Assert.Throws<FileNotFoundException>(() => Configuration.Load(TestEnvironment.Armor));
+                Assert.False(module.SetUpConfigurationManagerInstance());
+                Assert.Contains("Settings.xml' was not found.", File.ReadAllText(failureFile));
+                Assert.Equal("soc@example.com", Configuration.Settings.GetSetting("ReportingEmailAddress"));
+            }
+            finally
+            {
+                TestEnvironment.Configure();
+            }
+
+            Assert.True(module.SetUpConfigurationManagerInstance());
+            Assert.False(File.Exists(failureFile));
+        }
+
+        [Fact]
+        public void TheLanguageFileForTheUiCultureIsUsedElseEnUs()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentUICulture;
+            string french = Path.Combine(Path.GetDirectoryName(TestEnvironment.LanguagePath), "fr-FR.xml");
+            try
+            {
+                File.WriteAllText(french, "<Language><RibbonLabel>Signaler</RibbonLabel></Language>");
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("fr-FR");
+                TestEnvironment.Configure();
+                Assert.Equal("fr-FR", Configuration.Language.LanguageToUse);
+                Assert.Equal("Signaler", Configuration.Language.GetSetting("RibbonLabel"));
+
+                Thread.CurrentThread.CurrentUICulture = new CultureInfo("de-DE");
+                TestEnvironment.Configure(language: new { RibbonLabel = "Report" });
+                Assert.Equal("en-US", Configuration.Language.LanguageToUse);
+                Assert.Equal("Report", Configuration.Language.GetSetting("RibbonLabel"));
+
+                File.Delete(TestEnvironment.LanguagePath);
+                Configuration.Load(TestEnvironment.Armor);
+                Assert.Equal("en-US", Configuration.Language.LanguageToUse);
+                Assert.False(Configuration.Language.DoesSettingExists("RibbonLabel"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+                File.Delete(french);
+                TestEnvironment.Configure();
+            }
+        }
+
+        [Fact]
+        public void TheArmorIsTheSha256OfTheLowercasedAddressOrTheBadArmor()
+        {
+            string expected;
+            using (var sha256 = SHA256.Create())
+            {
+                expected = string.Concat(sha256.ComputeHash(Encoding.Unicode.GetBytes("user@example.com")).Select(b => b.ToString("x2")));
+            }
+            TestEnvironment.Configure();
+            Assert.True(new AddinModule(TestEnvironment.NewOutlook(), "User@Example.COM").SetUpConfigurationManagerInstance());
+
+            Assert.Equal(expected, Configuration.OutlookDefaultEmailAddressArmor);
+            Assert.Equal(expected, AddinModule.GenerateArmor("user@example.com"));
+            Assert.Equal(BadOrInvalidArmors.BadArmorHash, AddinModule.GenerateArmor("user at example.com"));
+            Assert.Equal(BadOrInvalidArmors.BadArmorHash, AddinModule.GenerateArmor(null));
+            TestEnvironment.Configure();
+        }
+
+        [Theory]
+        [InlineData(false, false, "user@example.com", "Session.CurrentUser.AddressEntry: the default email address was determined.")]
+        [InlineData(true, false, "user@example.com", "Session.CurrentUser.AddressEntry: the default email address was determined.")]
+        [InlineData(true, true, "user@example.com", "Outlook is offline")]
+        [InlineData(false, false, "", "Session.Accounts: failed with Exception: none of the 1 accounts has a valid SmtpAddress.")]
+        public void TheDefaultAddressComesFromTheCurrentUserElseTheAccounts(bool exchange, bool noAddressEntry, string expected, string message)
+        {
+            var outlook = new OutlookStandIn.Application("Test User", expected.Length > 0 ? "user@example.com" : "user@localhost", 16, exchange);
+            outlook.Mailbox.Offline = exchange && noAddressEntry;
+            if (noAddressEntry)
+            {
+                typeof(OutlookStandIn.Recipient).GetProperty("AddressEntry").SetValue(outlook.Mailbox.CurrentUser, null);
+            }
+            string failureFile = InitializationFailureMessageLogging.GetFileFullPathName("Failure to Determine Default Users Email Address.txt");
+            File.Delete(failureFile);
+            try
+            {
+                bool found = new AddinModule(outlook, null).DetermineOutlookDefaultEmailAddress(out string messages);
+
+                Assert.Equal(expected.Length > 0, found);
+                Assert.Equal(expected, Globals.OutlookDefaultUsersEmailAddress);
+                Assert.Contains(message, messages);
+                Assert.Equal(!found, File.Exists(failureFile) && File.ReadAllText(failureFile).Contains(message));
+            }
+            finally
+            {
+                Globals.OutlookDefaultUsersEmailAddress = TestEnvironment.UserAddress;
+            }
         }
     }
 }

@@ -258,6 +258,8 @@ namespace CalleZo.Common.Logging
             // that don't parse are skipped.
             var startOfTraceNumberIndex = previousTraceFile.Name.IndexOf(".");
             var lengthOfTraceNumberString = previousTraceFile.Name.LastIndexOf(".") - startOfTraceNumberIndex - 1;
+            if (lengthOfTraceNumberString < 0)
+              continue;
             var traceNumberString = previousTraceFile.Name.Substring(startOfTraceNumberIndex + 1, lengthOfTraceNumberString);
 
             int traceLogNumber;
