@@ -33,8 +33,8 @@ namespace PelneRix.Tests
             ProductConstants.ProductAppDataFullDirectoryPath = Path.Combine(Root, "AppData");
             CalleZo.Common.Logging.LoggingUtil.ProductAppDataSubDirectoryPath = ProductConstants.ProductAppDataFullDirectoryPath;
             Directory.CreateDirectory(ProductConstants.ProductAppDataFullDirectoryPath);
-            ShippedSettings = File.ReadAllText(SettingsPath);
-            ShippedLanguage = File.ReadAllText(LanguagePath);
+            ShippedSettings = File.ReadAllText(Path.Combine(AddinFolder, "shipped", "Settings.xml"));
+            ShippedLanguage = File.ReadAllText(Path.Combine(AddinFolder, "shipped", "Languages", "en-US.xml"));
         }
 
         public static string AddinFolder => Path.GetDirectoryName(typeof(AddinModule).Assembly.Location);
