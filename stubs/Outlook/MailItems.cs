@@ -376,8 +376,6 @@ namespace OutlookStandIn
         public byte[] Content { get; }
 
         public PropertyAccessor PropertyAccessor { get; }
-
-        public void SaveAsFile(string Path) => File.WriteAllBytes(Path, Content);
     }
 
     /// <summary>

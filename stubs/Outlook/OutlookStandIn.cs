@@ -79,7 +79,6 @@ namespace OutlookStandIn
             string address = exchange ? "/o=StandIn/ou=Exchange Administrative Group/cn=Recipients/cn=" + smtpAddress.Split('@')[0] : smtpAddress;
             CurrentUser = new Recipient(userName, address, 0, new AddressEntry(userName, address, exchange ? "EX" : "SMTP", smtpAddress));
             Accounts = new Accounts(new Account(smtpAddress, smtpAddress));
-            ExchangeConnectionMode = exchange ? Ol.OlExchangeConnectionMode.olCachedConnectedFull : Ol.OlExchangeConnectionMode.olNoExchange;
             Root = new Folder(smtpAddress, this, @"\\" + smtpAddress) { WebViewOn = true };
             foreach (var folder in new[] {
                 (Ol.OlDefaultFolders.olFolderInbox, "Inbox"), (Ol.OlDefaultFolders.olFolderDeletedItems, "Deleted Items"),
@@ -99,8 +98,6 @@ namespace OutlookStandIn
         public Ol.Accounts Accounts { get; }
 
         public bool Offline { get; set; }
-
-        public Ol.OlExchangeConnectionMode ExchangeConnectionMode { get; set; }
 
         /// <summary>The default folder as the stand-in's own type; throws for one the mailbox lacks.</summary>
         public Folder DefaultFolder(Ol.OlDefaultFolders folderType)
@@ -175,8 +172,6 @@ namespace OutlookStandIn
     /// </summary>
     public class Items : Ol.Items
     {
-        private int _cursor;
-
         internal List<Item> List { get; } = new List<Item>();
 
         public int Count => List.Count;
@@ -193,14 +188,6 @@ namespace OutlookStandIn
                 return List[index - 1];
             }
         }
-
-        public dynamic GetFirst()
-        {
-            _cursor = 0;
-            return GetNext();
-        }
-
-        public dynamic GetNext() => _cursor < List.Count ? List[_cursor++] : null;
 
         public dynamic Find(string Filter)
         {

@@ -16,15 +16,13 @@ namespace CalleZo.PostReportingProcessing.OutboxBackgroundProcessor
   /// </summary>
   public class OutboxBackgroundProcessor
   {
-    #region Private properties
-    private Outlook.NameSpace Session { get; set; }
-    #endregion
-
-    #region Internal properties
     /// <summary>
     /// The wait before each pass over the Outbox.
     /// </summary>
-    internal int IntervalInMilliseconds { get; set; } = 60000;
+    private const int IntervalInMilliseconds = 60000;
+
+    #region Private properties
+    private Outlook.NameSpace Session { get; set; }
     #endregion
 
     public OutboxBackgroundProcessor(Outlook.NameSpace session)

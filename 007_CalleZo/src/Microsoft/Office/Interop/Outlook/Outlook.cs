@@ -99,7 +99,6 @@ namespace Microsoft.Office.Interop.Outlook
         bool CompareEntryIDs([In] [MarshalAs(UnmanagedType.BStr)] string FirstEntryID, [In] [MarshalAs(UnmanagedType.BStr)] string SecondEntryID);
         Accounts Accounts { [return: MarshalAs(UnmanagedType.Interface)] get; }
         bool Offline { get; }
-        OlExchangeConnectionMode ExchangeConnectionMode { get; }
     }
 
     [ComImport()]
@@ -108,8 +107,6 @@ namespace Microsoft.Office.Interop.Outlook
     {
         [DispId(8801)]
         Selection Selection { [return: MarshalAs(UnmanagedType.Interface)] [DispId(8801)] get; }
-        [DispId(8450)]
-        MAPIFolder CurrentFolder { [return: MarshalAs(UnmanagedType.Interface)] [DispId(8450)] get; }
         [DispId(8465)]
         string Caption { [return: MarshalAs(UnmanagedType.BStr)] [DispId(8465)] get; }
     }
@@ -143,12 +140,6 @@ namespace Microsoft.Office.Interop.Outlook
         int Count { [DispId(80)] get; }
         [DispId(81)]
         dynamic this[[In] object Index] { [return: MarshalAs(UnmanagedType.IDispatch)] [DispId(81)] get; }
-        [DispId(86)]
-        [return: MarshalAs(UnmanagedType.IDispatch)]
-        dynamic GetFirst();
-        [DispId(88)]
-        [return: MarshalAs(UnmanagedType.IDispatch)]
-        dynamic GetNext();
         [DispId(98)]
         [return: MarshalAs(UnmanagedType.IDispatch)]
         dynamic Find([In] [MarshalAs(UnmanagedType.BStr)] string Filter);
@@ -178,8 +169,6 @@ namespace Microsoft.Office.Interop.Outlook
         string SenderName { [return: MarshalAs(UnmanagedType.BStr)] [DispId(3098)] get; }
         [DispId(3103)]
         string SenderEmailAddress { [return: MarshalAs(UnmanagedType.BStr)] [DispId(3103)] get; }
-        [DispId(3102)]
-        string SenderEmailType { [return: MarshalAs(UnmanagedType.BStr)] [DispId(3102)] get; }
         [DispId(12296)]
         System.DateTime LastModificationTime { [DispId(12296)] get; }
         [DispId(3585)]
@@ -287,10 +276,6 @@ namespace Microsoft.Office.Interop.Outlook
         int Type { [DispId(3093)] get; [param: In] [DispId(3093)] set; }
         [DispId(121)]
         AddressEntry AddressEntry { [return: MarshalAs(UnmanagedType.Interface)] [DispId(121)] get; }
-        [DispId(100)]
-        bool Resolved { [DispId(100)] get; }
-        [DispId(113)]
-        bool Resolve();
     }
 
     /// <summary>
@@ -363,8 +348,6 @@ namespace Microsoft.Office.Interop.Outlook
         string FileName { [return: MarshalAs(UnmanagedType.BStr)] [DispId(14084)] get; }
         [DispId(14085)]
         OlAttachmentType Type { [DispId(14085)] get; }
-        [DispId(104)]
-        void SaveAsFile([In] [MarshalAs(UnmanagedType.BStr)] string Path);
     }
 
     /// <summary>
@@ -406,18 +389,5 @@ namespace Microsoft.Office.Interop.Outlook
         olByReference = 4,
         olEmbeddeditem = 5,
         olOLE = 6
-    }
-
-    public enum OlExchangeConnectionMode
-    {
-        olNoExchange = 0,
-        olOffline = 100,
-        olCachedOffline = 200,
-        olDisconnected = 300,
-        olCachedDisconnected = 400,
-        olCachedConnectedHeaders = 500,
-        olCachedConnectedDrizzle = 600,
-        olCachedConnectedFull = 700,
-        olOnline = 800
     }
 }
