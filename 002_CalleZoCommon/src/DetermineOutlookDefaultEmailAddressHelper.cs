@@ -31,13 +31,6 @@ namespace CalleZo.Common
             }
             else if (!TryWay("Session.CurrentUser.AddressEntry", () => GetAddressFromCurrentUser(session), messages, out address))
             {
-                // Offline, an Exchange user's SMTP address may not come from the server, but the
-                // accounts of the profile still hold it.
-                if (IsOffline(session))
-                {
-                    messages.AppendLine("Outlook is offline, so the Exchange server could not be asked for the address.");
-                }
-
                 TryWay("Session.Accounts", () => GetAddressFromAccounts(session), messages, out address);
             }
 
@@ -147,18 +140,6 @@ namespace CalleZo.Common
             finally
             {
                 ComUtilities.ReleaseComObject(accounts);
-            }
-        }
-
-        private static bool IsOffline(Outlook.NameSpace session)
-        {
-            try
-            {
-                return session.Offline;
-            }
-            catch
-            {
-                return false;
             }
         }
 

@@ -171,8 +171,7 @@ namespace AddinExpress.MSO
         {
             { "Microsoft.Outlook.Explorer", ADXRibbons.msrOutlookExplorer },
             { "Microsoft.Outlook.Mail.Read", ADXRibbons.msrOutlookMailRead },
-            { "Microsoft.Outlook.MeetingRequest.Read", ADXRibbons.msrOutlookMeetingRequestRead },
-            { "Microsoft.PowerPoint.Presentation", ADXRibbons.msrPowerPointPresentation }
+            { "Microsoft.Outlook.MeetingRequest.Read", ADXRibbons.msrOutlookMeetingRequestRead }
         };
 
         private readonly Dictionary<string, ADXRibbonUI> _ribbonUIs = new Dictionary<string, ADXRibbonUI>();

@@ -1,6 +1,6 @@
 // Stand-in for Add-in Express (AddinExpress.MSO) command bars (the Outlook explorer command bar
-// and context menu of hosts before the ribbon), their buttons, and ADXOutlookAppEvents. The host
-// clicks a button with DoClick and reports Outlook's events with the Raise... methods.
+// and context menu of hosts before the ribbon), their buttons, and ADXOutlookAppEvents. DoClick is
+// a user's click on a button; the host reports Outlook's events with the Raise... methods.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -3,7 +3,7 @@
 // The host reads a control's property with GetProperty(type, context), which raises
 // PropertyChanging and returns the value the handlers leave, and clicks a button with DoClick.
 // Setting a property in code raises PropertyChanging (context null) and, once the ribbon is
-// loaded, invalidates the control on its IRibbonUI so the host asks again.
+// loaded, invalidates its IRibbonUI so the host asks again.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,7 +19,8 @@ namespace AddinExpress.MSO
     public delegate void ADXRibbonOnAction_EventHandler(object sender, IRibbonControl control, bool pressed);
 
     /// <summary>
-    /// The ribbons a control appears in; each stands for one ribbon id Office loads.
+    /// The ribbons a control appears in. The Outlook host loads the three Outlook ones, so a
+    /// control on msrPowerPointPresentation alone appears nowhere.
     /// </summary>
     [Flags]
     public enum ADXRibbons
@@ -88,8 +89,8 @@ namespace AddinExpress.MSO
     }
 
     /// <summary>
-    /// The IRibbonUI of one loaded ribbon. InvalidateCount grows and Invalidated is raised (with the
-    /// control id, or null for the whole ribbon) whenever the host should ask the controls again.
+    /// The IRibbonUI of one loaded ribbon. InvalidateCount grows whenever the host should ask the
+    /// controls again.
     /// </summary>
     public class ADXRibbonUI : IRibbonUI
     {
@@ -102,17 +103,9 @@ namespace AddinExpress.MSO
 
         public int InvalidateCount { get; private set; }
 
-        public event Action<string> Invalidated;
-
         public void Invalidate()
         {
-            InvalidateControl(null);
-        }
-
-        public void InvalidateControl(string controlId)
-        {
             InvalidateCount++;
-            Invalidated?.Invoke(controlId);
         }
     }
 
@@ -194,7 +187,7 @@ namespace AddinExpress.MSO
             {
                 foreach (ADXRibbonUI ui in LoadedIn.ToList())
                 {
-                    ui.InvalidateControl(XmlId);
+                    ui.Invalidate();
                 }
             }
         }
@@ -223,8 +216,6 @@ namespace AddinExpress.MSO
             return e.Value;
         }
 
-        internal virtual string XmlId => Id;
-
         /// <summary>
         /// The element name and attributes of this control in the ribbon XML.
         /// </summary>
@@ -238,8 +229,6 @@ namespace AddinExpress.MSO
         }
 
         public string IdMso { get; set; }
-
-        internal override string XmlId => string.IsNullOrEmpty(IdMso) ? Id : IdMso;
 
         internal override string XmlElement => string.IsNullOrEmpty(IdMso)
             ? "tab " + ADXRibbonXml.Attr("id", Id) + " getLabel=\"getLabel_Callback\" getVisible=\"getVisible_Callback\""

@@ -1,9 +1,8 @@
 // Stand-in for Microsoft Outlook's items: mail items and meeting requests with their recipients,
 // address entries and attachments, and MailFile, which reads and writes them as RFC 822 text files
-// (header lines, a blank line, the body). MAPIOBJECT and PropertyAccessor give the MAPI properties
-// that the code reads by tag, among them the internet headers (PR_TRANSPORT_MESSAGE_HEADERS).
+// (header lines, a blank line, the body). An item's MAPIOBJECT, handed to Redemption, gives the two
+// MAPI properties the code reads by tag: the subject and the internet headers.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -41,8 +40,6 @@ namespace OutlookStandIn
 
         public Ol.OlObjectClass Class { get; }
 
-        public string EntryID { get; } = Folder.NewEntryID();
-
         public dynamic Parent { get; internal set; }
 
         public string MessageClass { get; set; }
@@ -62,18 +59,12 @@ namespace OutlookStandIn
                 RecipientList.List.RemoveAll(r => r.Type == 1);
                 foreach (string name in (value ?? string.Empty).Split(';').Where(n => n.Trim().Length > 0))
                 {
-                    Recipients.Add(name.Trim());
+                    RecipientList.Add(name.Trim());
                 }
             }
         }
 
         public AddressEntry Sender { get; set; }
-
-        public string SenderName => Sender?.Name ?? string.Empty;
-
-        public string SenderEmailAddress => Sender?.Address ?? string.Empty;
-
-        public string SenderEmailType => Sender?.Type ?? string.Empty;
 
         /// <summary>The internet headers the item arrived with; null for an item created here.</summary>
         public string Headers { get; set; }
@@ -81,11 +72,6 @@ namespace OutlookStandIn
         public DateTime LastModificationTime { get; private set; } = DateTime.Now;
 
         public bool UnRead { get; set; }
-
-        public bool Sent { get; private set; }
-
-        /// <summary>The file Send wrote; null until sent.</summary>
-        public string SentFile { get; private set; }
 
         public bool DeleteAfterSubmit { get; set; }
 
@@ -110,12 +96,6 @@ namespace OutlookStandIn
             LastModificationTime = DateTime.Now;
         }
 
-        /// <summary>Writes the item as an RFC 822 file whatever the type asked for.</summary>
-        public void SaveAs(string Path, object Type = null)
-        {
-            File.WriteAllText(Path, MailFile.Format(this));
-        }
-
         public void Delete()
         {
             Folder deletedItems = Store?.DefaultFolder(Ol.OlDefaultFolders.olFolderDeletedItems);
@@ -133,7 +113,7 @@ namespace OutlookStandIn
 
         public void Send()
         {
-            if (Recipients.Count == 0)
+            if (RecipientList.List.Count == 0)
             {
                 throw new COMException("There must be at least one name or contact group in the To, Cc, or Bcc box.", unchecked((int)0x80004005));
             }
@@ -142,12 +122,10 @@ namespace OutlookStandIn
                 throw new COMException("Outlook does not recognize one or more names.", unchecked((int)0x80004005));
             }
             Sender = (AddressEntry)Store.CurrentUser.AddressEntry;
-            Sent = true;
             string folder = Store.Application.SentFilesFolder;
             Directory.CreateDirectory(folder);
             string name = new string(Subject.Where(c => !System.IO.Path.GetInvalidFileNameChars().Contains(c)).Take(60).ToArray());
-            SentFile = System.IO.Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture) + " " + name + ".eml");
-            File.WriteAllText(SentFile, MailFile.Format(this));
+            File.WriteAllText(System.IO.Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture) + " " + name + ".eml"), MailFile.Format(this));
             if (DeleteAfterSubmit)
             {
                 (Parent as Folder)?.Remove(this);
@@ -164,12 +142,6 @@ namespace OutlookStandIn
             {
                 case 0x007D001F: return string.IsNullOrEmpty(Headers) ? null : Headers;
                 case 0x0037001F: return Subject;
-                case 0x001A001F: return MessageClass;
-                case 0x1000001F: return Body;
-                case 0x0C1A001F: return SenderName;
-                case 0x0C1F001F: return SenderEmailAddress;
-                case 0x0C1E001F: return SenderEmailType;
-                case 0x5D01001F: return Sender?.SmtpAddress;
                 default: return null;
             }
         }
@@ -190,8 +162,7 @@ namespace OutlookStandIn
     }
 
     /// <summary>
-    /// GetProperty takes a proptag schema name (http://schemas.microsoft.com/mapi/proptag/0x007D001F),
-    /// GetProp the tag itself; a property the object lacks throws MAPI_E_NOT_FOUND.
+    /// GetProp takes the property tag; a property the object lacks throws MAPI_E_NOT_FOUND.
     /// </summary>
     public class PropertyAccessor
     {
@@ -204,30 +175,19 @@ namespace OutlookStandIn
 
         public object GetProp(int tag) =>
             _get(tag) ?? throw new COMException(string.Format("The property 0x{0:X8} is unknown or cannot be found.", tag), unchecked((int)0x8004010F));
-
-        public object GetProperty(string SchemaName) =>
-            GetProp(int.Parse(SchemaName.Substring(SchemaName.LastIndexOf("0x", StringComparison.OrdinalIgnoreCase) + 2), NumberStyles.HexNumber));
     }
 
     public class Recipients : Ol.Recipients
     {
         internal List<Recipient> List { get; } = new List<Recipient>();
 
-        public int Count => List.Count;
-
-        public Ol.Recipient this[object Index] => List[Convert.ToInt32(Index) - 1];
-
         /// <summary>Adds an unresolved To recipient.</summary>
-        public Ol.Recipient Add(string Name)
+        internal void Add(string name)
         {
-            var recipient = new Recipient(Name, string.Empty, 1, null);
-            List.Add(recipient);
-            return recipient;
+            List.Add(new Recipient(name, string.Empty, 1, null));
         }
 
         public bool ResolveAll() => List.Aggregate(true, (all, recipient) => recipient.Resolve() && all);
-
-        public IEnumerator GetEnumerator() => List.GetEnumerator();
     }
 
     /// <summary>
@@ -252,9 +212,7 @@ namespace OutlookStandIn
 
         public Ol.AddressEntry AddressEntry { get; private set; }
 
-        public bool Resolved => AddressEntry != null;
-
-        public bool Resolve()
+        internal bool Resolve()
         {
             if (AddressEntry == null && MailFile.TryParseAddress(Name, out MailAddress address))
             {
@@ -262,7 +220,7 @@ namespace OutlookStandIn
                 Address = address.Address;
                 AddressEntry = new AddressEntry(Name, Address, "SMTP", Address);
             }
-            return Resolved;
+            return AddressEntry != null;
         }
     }
 
@@ -274,7 +232,6 @@ namespace OutlookStandIn
             Address = address;
             Type = type;
             SmtpAddress = smtpAddress;
-            PropertyAccessor = new PropertyAccessor(GetProperty);
         }
 
         public string Name { get; }
@@ -286,34 +243,15 @@ namespace OutlookStandIn
         /// <summary>The SMTP address (PR_SMTP_ADDRESS), also for an Exchange entry.</summary>
         public string SmtpAddress { get; }
 
-        public PropertyAccessor PropertyAccessor { get; }
-
-        public object MAPIOBJECT => PropertyAccessor;
-
-        public Ol.ExchangeUser GetExchangeUser() => Type == "EX" ? new ExchangeUser(Name, SmtpAddress) : null;
-
-        private object GetProperty(int tag)
-        {
-            switch ((uint)tag)
-            {
-                case 0x39FE001F: return SmtpAddress;
-                case 0x3003001F: return Address;
-                case 0x3002001F: return Type;
-                case 0x3001001F: return Name;
-                default: return null;
-            }
-        }
+        public Ol.ExchangeUser GetExchangeUser() => Type == "EX" ? new ExchangeUser(SmtpAddress) : null;
     }
 
     public class ExchangeUser : Ol.ExchangeUser
     {
-        public ExchangeUser(string name, string primarySmtpAddress)
+        public ExchangeUser(string primarySmtpAddress)
         {
-            Name = name;
             PrimarySmtpAddress = primarySmtpAddress;
         }
-
-        public string Name { get; }
 
         public string PrimarySmtpAddress { get; }
     }
@@ -326,22 +264,18 @@ namespace OutlookStandIn
     {
         internal List<Attachment> List { get; } = new List<Attachment>();
 
-        public int Count => List.Count;
-
-        public Ol.Attachment this[object Index] => List[Convert.ToInt32(Index) - 1];
-
         public Ol.Attachment Add(object Source, object Type = null, object Position = null, object DisplayName = null)
         {
             Attachment attachment;
             if (Source is string path)
             {
                 string fileName = Path.GetFileName(path);
-                attachment = new Attachment(DisplayName as string ?? fileName, fileName, Ol.OlAttachmentType.olByValue, File.ReadAllBytes(path));
+                attachment = new Attachment(fileName, Ol.OlAttachmentType.olByValue, File.ReadAllBytes(path));
             }
             else if (Source is Item item)
             {
                 string name = DisplayName as string ?? item.Subject;
-                attachment = new Attachment(name, name + ".eml", Ol.OlAttachmentType.olEmbeddeditem, Encoding.UTF8.GetBytes(MailFile.Format(item)));
+                attachment = new Attachment(name + ".eml", Ol.OlAttachmentType.olEmbeddeditem, Encoding.UTF8.GetBytes(MailFile.Format(item)));
             }
             else
             {
@@ -350,23 +284,16 @@ namespace OutlookStandIn
             List.Add(attachment);
             return attachment;
         }
-
-        public IEnumerator GetEnumerator() => List.GetEnumerator();
     }
 
     public class Attachment : Ol.Attachment
     {
-        public Attachment(string displayName, string fileName, Ol.OlAttachmentType type, byte[] content)
+        public Attachment(string fileName, Ol.OlAttachmentType type, byte[] content)
         {
-            DisplayName = displayName;
             FileName = fileName;
             Type = type;
             Content = content;
-            PropertyAccessor = new PropertyAccessor(tag =>
-                (uint)tag == 0x37010102 ? Content : (uint)tag == 0x3707001F ? FileName : (uint)tag == 0x3001001F ? (object)DisplayName : null);
         }
-
-        public string DisplayName { get; }
 
         public string FileName { get; }
 
@@ -374,8 +301,6 @@ namespace OutlookStandIn
 
         /// <summary>The attached bytes (PR_ATTACH_DATA_BIN).</summary>
         public byte[] Content { get; }
-
-        public PropertyAccessor PropertyAccessor { get; }
     }
 
     /// <summary>

@@ -78,7 +78,7 @@ namespace OutlookStandIn
             Application = application;
             string address = exchange ? "/o=StandIn/ou=Exchange Administrative Group/cn=Recipients/cn=" + smtpAddress.Split('@')[0] : smtpAddress;
             CurrentUser = new Recipient(userName, address, 0, new AddressEntry(userName, address, exchange ? "EX" : "SMTP", smtpAddress));
-            Accounts = new Accounts(new Account(smtpAddress, smtpAddress));
+            Accounts = new Accounts(new Account(smtpAddress));
             Root = new Folder(smtpAddress, this, @"\\" + smtpAddress) { WebViewOn = true };
             foreach (var folder in new[] {
                 (Ol.OlDefaultFolders.olFolderInbox, "Inbox"), (Ol.OlDefaultFolders.olFolderDeletedItems, "Deleted Items"),
@@ -96,8 +96,6 @@ namespace OutlookStandIn
         public Ol.Recipient CurrentUser { get; }
 
         public Ol.Accounts Accounts { get; }
-
-        public bool Offline { get; set; }
 
         /// <summary>The default folder as the stand-in's own type; throws for one the mailbox lacks.</summary>
         public Folder DefaultFolder(Ol.OlDefaultFolders folderType)
@@ -166,7 +164,7 @@ namespace OutlookStandIn
 
     /// <summary>
     /// A folder's items, indexed from 1. Find takes conditions of the form [Property] op 'value'
-    /// joined by AND (op one of = &lt;&gt; &gt;= &lt;= &gt; &lt;; '' stands for a quote in a value),
+    /// joined by AND (op = or &gt;=; '' stands for a quote in a value),
     /// compares strings without case and dates as the value parses in the current culture, and
     /// returns the first match or null.
     /// </summary>
@@ -200,7 +198,7 @@ namespace OutlookStandIn
 
         private static Func<Item, bool> ParseCondition(string text)
         {
-            Match match = Regex.Match(text, @"^\s*\[(\w+)\]\s*(=|<>|>=|<=|>|<)\s*'((?:[^']|'')*)'\s*$");
+            Match match = Regex.Match(text, @"^\s*\[(\w+)\]\s*(=|>=)\s*'((?:[^']|'')*)'\s*$");
             var property = match.Success ? typeof(Item).GetProperty(match.Groups[1].Value) : null;
             if (property == null)
             {
@@ -214,15 +212,7 @@ namespace OutlookStandIn
                 int comparison = actual is DateTime time
                     ? time.CompareTo(DateTime.Parse(value, CultureInfo.CurrentCulture))
                     : string.Compare(Convert.ToString(actual, CultureInfo.CurrentCulture), value, StringComparison.CurrentCultureIgnoreCase);
-                switch (op)
-                {
-                    case "=": return comparison == 0;
-                    case "<>": return comparison != 0;
-                    case ">=": return comparison >= 0;
-                    case "<=": return comparison <= 0;
-                    case ">": return comparison > 0;
-                    default: return comparison < 0;
-                }
+                return op == "=" ? comparison == 0 : comparison >= 0;
             };
         }
     }
@@ -311,19 +301,14 @@ namespace OutlookStandIn
         public int Count => _accounts.Count;
 
         public Ol.Account this[object Index] => _accounts[Convert.ToInt32(Index) - 1];
-
-        public IEnumerator GetEnumerator() => _accounts.GetEnumerator();
     }
 
     public class Account : Ol.Account
     {
-        public Account(string displayName, string smtpAddress)
+        public Account(string smtpAddress)
         {
-            DisplayName = displayName;
             SmtpAddress = smtpAddress;
         }
-
-        public string DisplayName { get; }
 
         public string SmtpAddress { get; }
     }

@@ -1,5 +1,5 @@
 // Stand-in for SevenZipSharp (namespace SevenZip), with only the members ZippingHelper calls. The
-// native 7z library is not used: the library path is only kept, and the archive is written by
+// native 7z library is not used: the library path is ignored, and the archive is written by
 // SharpZipLib, with ZipCrypto when a password is given (SevenZipSharp's default for Zip too).
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip;
@@ -14,12 +14,9 @@ namespace SevenZip
 
     public abstract class SevenZipBase
     {
-        /// <summary>The native library path last set; nothing loads it.</summary>
-        internal static string LibraryPath { get; private set; }
-
+        /// <summary>Nothing loads the native library, so the path is not kept.</summary>
         public static void SetLibraryPath(string libraryPath)
         {
-            LibraryPath = libraryPath;
         }
     }
 

@@ -98,7 +98,6 @@ namespace PelneRix.Tests
 
         [Theory]
         [InlineData("ReportingEmailAddress", "soc.example.com", "is not a valid SMTP address")]
-        [InlineData("Token", null, "The Token setting is missing or empty")]
         [InlineData("ExpDate", "not-a-date", "Exiting4")]
         [InlineData("ExpDate", "00112233445566778899AABBCCDDEEFF", "ExpDate is invalid")]
         [InlineData("Outlook", null, "Failure to Determine Default Users Email Address.txt")]

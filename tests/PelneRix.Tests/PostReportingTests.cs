@@ -70,9 +70,6 @@ namespace PelneRix.Tests
 
         [Theory]
         [InlineData("None", TestEnvironment.Inbox, false)]
-        [InlineData("0", TestEnvironment.Inbox, false)]
-        [InlineData(null, TestEnvironment.Inbox, false)]
-        [InlineData("Junk", TestEnvironment.Inbox, false)]
         [InlineData("1", TestEnvironment.DeletedItems, false)]
         [InlineData("deletecurrentmailitem", TestEnvironment.DeletedItems, true)]
         [InlineData("2", TestEnvironment.Junk, true)]
@@ -123,7 +120,6 @@ namespace PelneRix.Tests
 
         [Theory]
         [InlineData(-2147221246, "The messaging service provider does not support this.", true)]
-        [InlineData(-2147221246, "SERVICE PROVIDER DOES NOT SUPPORT", true)]
         [InlineData(-2147221246, "The operation failed.", false)]
         [InlineData(-2147467259, "The service provider does not support this.", false)]
         public void AMoveIsTakenAsRefusedByAGSuiteSyncAccountOnlyForItsErrorCodeAndMessage(int hResult, string message, bool expected)

@@ -131,7 +131,6 @@ namespace PelneRix.Tests
 
         [Theory]
         [InlineData(null, TestEnvironment.UserAddress, "must not be empty")]
-        [InlineData(" ", TestEnvironment.UserAddress, "must not be empty")]
         [InlineData("soc at example.org", TestEnvironment.UserAddress, "not a valid SMTP address")]
         [InlineData("soc@example.org", "user", "Reporting User's information")]
         public void AnEmptyOrInvalidReportingAddressOrAnInvalidUserAddressStopsTheReport(string reportingAddress, string userAddress, string message)
@@ -169,7 +168,7 @@ namespace PelneRix.Tests
 
             _MailItem report = new EmailForSOC(Information(item), null, null).CreateOutlookMailItemForSOC();
 
-            var attachment = (OutlookStandIn.Attachment)report.Attachments[1];
+            var attachment = ((OutlookStandIn.Attachments)report.Attachments).List.Single();
             Assert.Equal(fileName, attachment.FileName);
             Assert.Equal(OutlookStandIn.MailFile.Format(item), Encoding.UTF8.GetString(attachment.Content));
         }

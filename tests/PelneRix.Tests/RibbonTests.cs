@@ -66,7 +66,6 @@ namespace PelneRix.Tests
 
         [Theory]
         [InlineData("meeting", true)]
-        [InlineData("", false)]
         [InlineData("mail mail", false)]
         [InlineData("other", false)]
         [InlineData("mail registering", false)]

@@ -98,7 +98,6 @@ namespace Microsoft.Office.Interop.Outlook
         MAPIFolder GetDefaultFolder([In] OlDefaultFolders FolderType);
         bool CompareEntryIDs([In] [MarshalAs(UnmanagedType.BStr)] string FirstEntryID, [In] [MarshalAs(UnmanagedType.BStr)] string SecondEntryID);
         Accounts Accounts { [return: MarshalAs(UnmanagedType.Interface)] get; }
-        bool Offline { get; }
     }
 
     [ComImport()]
@@ -107,8 +106,6 @@ namespace Microsoft.Office.Interop.Outlook
     {
         [DispId(8801)]
         Selection Selection { [return: MarshalAs(UnmanagedType.Interface)] [DispId(8801)] get; }
-        [DispId(8465)]
-        string Caption { [return: MarshalAs(UnmanagedType.BStr)] [DispId(8465)] get; }
     }
 
     [ComImport()]
@@ -149,10 +146,6 @@ namespace Microsoft.Office.Interop.Outlook
     [Guid("00063034-0000-0000-C000-000000000046")]
     public interface _MailItem
     {
-        [DispId(61450)]
-        OlObjectClass Class { [DispId(61450)] get; }
-        [DispId(61470)]
-        string EntryID { [return: MarshalAs(UnmanagedType.BStr)] [DispId(61470)] get; }
         [DispId(61441)]
         dynamic Parent { [return: MarshalAs(UnmanagedType.IDispatch)] [DispId(61441)] get; }
         [DispId(26)]
@@ -161,14 +154,8 @@ namespace Microsoft.Office.Interop.Outlook
         string Subject { [return: MarshalAs(UnmanagedType.BStr)] [DispId(55)] get; [param: In] [param: MarshalAs(UnmanagedType.BStr)] [DispId(55)] set; }
         [DispId(37120)]
         string Body { [return: MarshalAs(UnmanagedType.BStr)] [DispId(37120)] get; [param: In] [param: MarshalAs(UnmanagedType.BStr)] [DispId(37120)] set; }
-        [DispId(62468)]
-        string HTMLBody { [return: MarshalAs(UnmanagedType.BStr)] [DispId(62468)] get; [param: In] [param: MarshalAs(UnmanagedType.BStr)] [DispId(62468)] set; }
         [DispId(3588)]
         string To { [return: MarshalAs(UnmanagedType.BStr)] [DispId(3588)] get; [param: In] [param: MarshalAs(UnmanagedType.BStr)] [DispId(3588)] set; }
-        [DispId(3098)]
-        string SenderName { [return: MarshalAs(UnmanagedType.BStr)] [DispId(3098)] get; }
-        [DispId(3103)]
-        string SenderEmailAddress { [return: MarshalAs(UnmanagedType.BStr)] [DispId(3103)] get; }
         [DispId(12296)]
         System.DateTime LastModificationTime { [DispId(12296)] get; }
         [DispId(3585)]
@@ -177,12 +164,8 @@ namespace Microsoft.Office.Interop.Outlook
         Recipients Recipients { [return: MarshalAs(UnmanagedType.Interface)] [DispId(63508)] get; }
         [DispId(63509)]
         Attachments Attachments { [return: MarshalAs(UnmanagedType.Interface)] [DispId(63509)] get; }
-        [DispId(61696)]
-        object MAPIOBJECT { [return: MarshalAs(UnmanagedType.IUnknown)] [DispId(61696)] get; }
         [DispId(61512)]
         void Save();
-        [DispId(61521)]
-        void SaveAs([In] [MarshalAs(UnmanagedType.BStr)] string Path, [In] [Optional] object Type);
         [DispId(61514)]
         void Delete();
         [DispId(61492)]
@@ -205,34 +188,16 @@ namespace Microsoft.Office.Interop.Outlook
     [Guid("00063062-0000-0000-C000-000000000046")]
     public interface _MeetingItem
     {
-        [DispId(61450)]
-        OlObjectClass Class { [DispId(61450)] get; }
-        [DispId(61470)]
-        string EntryID { [return: MarshalAs(UnmanagedType.BStr)] [DispId(61470)] get; }
         [DispId(61441)]
         dynamic Parent { [return: MarshalAs(UnmanagedType.IDispatch)] [DispId(61441)] get; }
         [DispId(26)]
         string MessageClass { [return: MarshalAs(UnmanagedType.BStr)] [DispId(26)] get; [param: In] [param: MarshalAs(UnmanagedType.BStr)] [DispId(26)] set; }
         [DispId(55)]
         string Subject { [return: MarshalAs(UnmanagedType.BStr)] [DispId(55)] get; [param: In] [param: MarshalAs(UnmanagedType.BStr)] [DispId(55)] set; }
-        [DispId(37120)]
-        string Body { [return: MarshalAs(UnmanagedType.BStr)] [DispId(37120)] get; [param: In] [param: MarshalAs(UnmanagedType.BStr)] [DispId(37120)] set; }
-        [DispId(3098)]
-        string SenderName { [return: MarshalAs(UnmanagedType.BStr)] [DispId(3098)] get; }
-        [DispId(3103)]
-        string SenderEmailAddress { [return: MarshalAs(UnmanagedType.BStr)] [DispId(3103)] get; }
         [DispId(12296)]
         System.DateTime LastModificationTime { [DispId(12296)] get; }
-        [DispId(63508)]
-        Recipients Recipients { [return: MarshalAs(UnmanagedType.Interface)] [DispId(63508)] get; }
-        [DispId(63509)]
-        Attachments Attachments { [return: MarshalAs(UnmanagedType.Interface)] [DispId(63509)] get; }
-        [DispId(61696)]
-        object MAPIOBJECT { [return: MarshalAs(UnmanagedType.IUnknown)] [DispId(61696)] get; }
         [DispId(61512)]
         void Save();
-        [DispId(61521)]
-        void SaveAs([In] [MarshalAs(UnmanagedType.BStr)] string Path, [In] [Optional] object Type);
         [DispId(61514)]
         void Delete();
         [DispId(61492)]
@@ -248,32 +213,18 @@ namespace Microsoft.Office.Interop.Outlook
 
     [ComImport()]
     [Guid("0006303B-0000-0000-C000-000000000046")]
-    public interface Recipients : System.Collections.IEnumerable
+    public interface Recipients
     {
-        [DispId(80)]
-        int Count { [DispId(80)] get; }
-        [DispId(81)]
-        Recipient this[[In] object Index] { [return: MarshalAs(UnmanagedType.Interface)] [DispId(81)] get; }
-        [DispId(111)]
-        [return: MarshalAs(UnmanagedType.Interface)]
-        Recipient Add([In] [MarshalAs(UnmanagedType.BStr)] string Name);
         [DispId(126)]
         bool ResolveAll();
     }
 
-    /// <summary>
-    /// Type holds an OlMailRecipientType value: 1 To, 2 CC, 3 BCC.
-    /// </summary>
     [ComImport()]
     [Guid("00063045-0000-0000-C000-000000000046")]
     public interface Recipient
     {
         [DispId(12289)]
         string Name { [return: MarshalAs(UnmanagedType.BStr)] [DispId(12289)] get; }
-        [DispId(12291)]
-        string Address { [return: MarshalAs(UnmanagedType.BStr)] [DispId(12291)] get; }
-        [DispId(3093)]
-        int Type { [DispId(3093)] get; [param: In] [DispId(3093)] set; }
         [DispId(121)]
         AddressEntry AddressEntry { [return: MarshalAs(UnmanagedType.Interface)] [DispId(121)] get; }
     }
@@ -285,14 +236,10 @@ namespace Microsoft.Office.Interop.Outlook
     [Guid("0006304B-0000-0000-C000-000000000046")]
     public interface AddressEntry
     {
-        [DispId(12289)]
-        string Name { [return: MarshalAs(UnmanagedType.BStr)] [DispId(12289)] get; }
         [DispId(12291)]
         string Address { [return: MarshalAs(UnmanagedType.BStr)] [DispId(12291)] get; }
         [DispId(12290)]
         string Type { [return: MarshalAs(UnmanagedType.BStr)] [DispId(12290)] get; }
-        [DispId(61696)]
-        object MAPIOBJECT { [return: MarshalAs(UnmanagedType.IUnknown)] [DispId(61696)] get; }
         /// <summary>
         /// Null when the entry is not an Exchange user.
         /// </summary>
@@ -306,11 +253,10 @@ namespace Microsoft.Office.Interop.Outlook
     /// </summary>
     public interface ExchangeUser
     {
-        string Name { get; }
         string PrimarySmtpAddress { get; }
     }
 
-    public interface Accounts : System.Collections.IEnumerable
+    public interface Accounts
     {
         int Count { get; }
         Account this[object Index] { get; }
@@ -318,18 +264,13 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Account
     {
-        string DisplayName { get; }
         string SmtpAddress { get; }
     }
 
     [ComImport()]
     [Guid("0006303C-0000-0000-C000-000000000046")]
-    public interface Attachments : System.Collections.IEnumerable
+    public interface Attachments
     {
-        [DispId(80)]
-        int Count { [DispId(80)] get; }
-        [DispId(81)]
-        Attachment this[[In] object Index] { [return: MarshalAs(UnmanagedType.Interface)] [DispId(81)] get; }
         /// <summary>
         /// Source is a file path (olByValue) or an Outlook item (olEmbeddeditem).
         /// </summary>
@@ -342,12 +283,6 @@ namespace Microsoft.Office.Interop.Outlook
     [Guid("00063007-0000-0000-C000-000000000046")]
     public interface Attachment
     {
-        [DispId(12289)]
-        string DisplayName { [return: MarshalAs(UnmanagedType.BStr)] [DispId(12289)] get; }
-        [DispId(14084)]
-        string FileName { [return: MarshalAs(UnmanagedType.BStr)] [DispId(14084)] get; }
-        [DispId(14085)]
-        OlAttachmentType Type { [DispId(14085)] get; }
     }
 
     /// <summary>
@@ -355,39 +290,18 @@ namespace Microsoft.Office.Interop.Outlook
     /// </summary>
     public enum OlObjectClass
     {
-        olApplication = 0,
-        olNamespace = 1,
-        olFolder = 2,
-        olRecipient = 4,
-        olAttachment = 5,
-        olAddressEntry = 8,
-        olItems = 16,
-        olAppointment = 26,
-        olExplorer = 34,
-        olInspector = 35,
         olMail = 43,
-        olMeetingRequest = 53,
-        olMeetingCancellation = 54,
-        olSelection = 74
+        olMeetingRequest = 53
     }
 
     public enum OlItemType
     {
-        olMailItem = 0,
-        olAppointmentItem = 1,
-        olContactItem = 2,
-        olTaskItem = 3,
-        olJournalItem = 4,
-        olNoteItem = 5,
-        olPostItem = 6,
-        olDistributionListItem = 7
+        olMailItem = 0
     }
 
     public enum OlAttachmentType
     {
         olByValue = 1,
-        olByReference = 4,
-        olEmbeddeditem = 5,
-        olOLE = 6
+        olEmbeddeditem = 5
     }
 }
