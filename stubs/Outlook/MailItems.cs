@@ -208,7 +208,7 @@ namespace OutlookStandIn
 
         public string Address { get; private set; }
 
-        public int Type { get; set; }
+        public int Type { get; }
 
         public Ol.AddressEntry AddressEntry { get; private set; }
 

@@ -39,7 +39,7 @@ internal static class Program
         OutlookStandIn.Explorer explorer = outlook.Explorer;
         events.RaiseExplorerActivate(explorer);
         string xml = module.LoadRibbon("Microsoft.Outlook.Explorer");
-        dynamic inbox = Folder(outlook, Inbox);
+        OutlookStandIn.Folder inbox = Folder(outlook, Inbox);
         object first = inbox.Items.Count > 0 ? inbox.Items[1] : null;
         if (first != null)
         {
