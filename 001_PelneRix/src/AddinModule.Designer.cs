@@ -450,7 +450,7 @@ namespace PelneRix
             {
                 for (int y = 0; y < img16.Height; y++)
                 {
-                    bool isTransparent = img16.GetPixel(x, y) == Color.Transparent;
+                    bool isTransparent = img16.GetPixel(x, y).A == 0;
                     bool isTransparentOld = img16.GetPixel(x, y) == transparentColor;
                     if (isTransparent || isTransparentOld)
                     {

@@ -325,20 +325,12 @@ namespace PelneRix
 
                 if (target is Microsoft.Office.Interop.Outlook.Selection)
                 {
+                    // The Selection handed to this event belongs to the caller and is not released here.
                     Microsoft.Office.Interop.Outlook.Selection outlookSelection = null;
-                    try
+                    outlookSelection = target as Microsoft.Office.Interop.Outlook.Selection;
+                    if (IsEmailOrMeetingRequestSelected(outlookSelection))
                     {
-                        outlookSelection = target as Microsoft.Office.Interop.Outlook.Selection;
-                        if (IsEmailOrMeetingRequestSelected(outlookSelection))
-                        {
-                            this.ExplorerContextMenuCommandBarButton.Enabled = true;
-                        }
-                    }
-                    finally
-                    {
-                        // The Selection handed to this event is released here, whether or not the
-                        // check succeeded.
-                        try { ReleaseComObject(outlookSelection); } catch { }
+                        this.ExplorerContextMenuCommandBarButton.Enabled = true;
                     }
                 }
             }
@@ -1100,16 +1092,10 @@ namespace PelneRix
                         {
                             AddEventOrderDetail("RibbonBUTTON_PropertyChanging - Enabled - OutlookSelection");
                             extraMessage = "ribbonPropertyChangingEventArgs.Context as OutlookSelection.";
+                            // The context belongs to the caller and is not released here.
                             outlookSelection = ribbonPropertyChangingEventArgs.Context as Microsoft.Office.Interop.Outlook.Selection;
-                            try
-                            {
-                                extraMessage = "Setting ribbonPropertyChangingEventArgs.Value to result of call to to IsEmailOrMeetingRequestSelected() 1.";
-                                ribbonPropertyChangingEventArgs.Value = IsEmailOrMeetingRequestSelected(outlookSelection);
-                            }
-                            finally
-                            {
-                                try { ReleaseComObject(outlookSelection); } catch { }
-                            }
+                            extraMessage = "Setting ribbonPropertyChangingEventArgs.Value to result of call to to IsEmailOrMeetingRequestSelected() 1.";
+                            ribbonPropertyChangingEventArgs.Value = IsEmailOrMeetingRequestSelected(outlookSelection);
                         }
                         else
                         {
@@ -1146,7 +1132,7 @@ namespace PelneRix
                             }
                             finally
                             {
-                                try { ReleaseComObject(outlookExplorer); } catch { }
+                                // Only the Selection read here is released; the explorer is the caller's.
                                 try { ReleaseComObject(selection);} catch { }
                             }
                         }

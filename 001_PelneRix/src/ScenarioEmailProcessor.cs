@@ -402,7 +402,7 @@ namespace PelneRix
         /// </summary>
         internal ScenarioEmailProcessor(bool isUnitTest)
         {
-            IsUnitTest = true;
+            IsUnitTest = isUnitTest;
             Initialize();
         }
 

@@ -78,10 +78,10 @@ namespace CalleZo.Cryptography {
             lock (_publicKey_RSACryptoServiceProvider) {
                 if (!_publicKey_RSACryptoServiceProvider.ContainsKey(publicKey)) // Not in the dictionary so create and initialize values.
                     Add_RSACryptoServiceProvider_And_ModulusAndExponent(publicKey);
+                var dataEncrypted = new BigInteger(Convert.FromBase64String(dataEncryptedBase64));
+                var dataDecrypted = dataEncrypted.modPow(_publicKey_ModulusAndExponent[publicKey].RSAExponent, _publicKey_ModulusAndExponent[publicKey].RSAModulus);
+                return dataDecrypted.getBytes();
             }
-            var dataEncrypted = new BigInteger(Convert.FromBase64String(dataEncryptedBase64));
-            var dataDecrypted = dataEncrypted.modPow(_publicKey_ModulusAndExponent[publicKey].RSAExponent, _publicKey_ModulusAndExponent[publicKey].RSAModulus);
-            return dataDecrypted.getBytes();
         }
 
         public static void Add_RSACryptoServiceProvider_And_ModulusAndExponent(string publicKey) {

@@ -23,7 +23,7 @@ namespace CalleZo.FenvaVioScenarioEmailProcessing
                                                        + ONE_OR_MORE_CHARACTERS
                                                        + optional_DASH_PERIOD_ONE_OR_MORE_CHARACTERS_repeated;
 
-        static Regex validEmailRegularExpression = new Regex(VALID_EMAIL_REGULAR_EXPRESSION);      
+        static Regex validEmailRegularExpression = new Regex("^" + VALID_EMAIL_REGULAR_EXPRESSION + "$");      
 
         /// <summary>
         /// A null address throws from Regex.IsMatch rather than returning false.

@@ -1,5 +1,6 @@
 using CalleZo.Common;
 using CalleZo.Common.Logging;
+using CalleZo.Common.Utilities;
 using CalleZo.ConfigurationManagement;
 using CalleZo.FenvaVioScenarioEmailProcessing;
 using Redemption;
@@ -57,6 +58,11 @@ namespace CalleZo.Redemption
                     LoggingUtil.LogFatal("An exception was encountered while attempting map a redemptionSafeMailItem to a PossibleScenarioEmailInformation object.", exc);
                     throw;
                 }
+                finally
+                {
+                    // The returned information holds copies only, so the wrapper is released.
+                    ComUtilities.ReleaseComObject(redemptionSafeMailItem);
+                }
             }
             else if (Globals.OutlookMeetingItem != null)
             {
@@ -86,6 +92,11 @@ namespace CalleZo.Redemption
                 {
                     LoggingUtil.LogFatal("An exception was encountered while attempting map a redemptionSafeMeetingItem to a PossibleScenarioEmailInformation object.", exc);
                     throw;
+                }
+                finally
+                {
+                    // The returned information holds copies only, so the wrapper is released.
+                    ComUtilities.ReleaseComObject(redemptionSafeMeetingItem);
                 }
             }
             else

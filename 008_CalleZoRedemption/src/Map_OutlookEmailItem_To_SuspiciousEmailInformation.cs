@@ -1,5 +1,6 @@
 using CalleZo.Common;
 using CalleZo.Common.Logging;
+using CalleZo.Common.Utilities;
 using Redemption;
 using System;
 using System.Collections.Generic;
@@ -32,6 +33,11 @@ namespace CalleZo.Redemption
                     LoggingUtil.LogFatal("An exception occurred in call to Map_RedemptionSafeMailItem().", exc);
                     throw;
                 }
+                finally
+                {
+                    // The returned information holds copies only, so the wrapper is released.
+                    ComUtilities.ReleaseComObject(redemptionSafeMailItem);
+                }
             }
             else
             {
@@ -46,6 +52,11 @@ namespace CalleZo.Redemption
                 {
                     LoggingUtil.LogFatal("An exception occurred in call to Map_RedemptionSafeMeetingItem().", exc);
                     throw;
+                }
+                finally
+                {
+                    // The returned information holds copies only, so the wrapper is released.
+                    ComUtilities.ReleaseComObject(redemptionSafeMeetingItem);
                 }
             }
         }

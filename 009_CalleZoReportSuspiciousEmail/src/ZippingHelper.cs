@@ -242,11 +242,6 @@ namespace CalleZo.ReportSuspiciousEmail
                 null,
                 new[] { fullFilePathNameToTempMSGFile });
             }
-
-            //
-            // Delete the unneeded MSG file.
-            //
-            File.Delete(fullFilePathNameToTempMSGFile);
         }
 
         internal string GetFullFilePathNameToTempMSGFile(string itemSubject)

@@ -10,6 +10,7 @@
 using System;
 using System.Linq;
 using System.Net;
+using System.Runtime.InteropServices;
 using CalleZo.ConfigurationManagement;
 using CalleZo.Cryptography;
 using CalleZo.Common;
@@ -457,11 +458,13 @@ namespace CalleZo.WebProxyProcessing
 
             try
             {
-                // On a true return, the lpszProxy field that WinHttpGetProxyForUrl filled, already
-                // marshaled to a managed string, becomes the out value.
+                // On a true return, the lpszProxy string that WinHttpGetProxyForUrl filled becomes
+                // the out value, and both returned strings are freed with GlobalFree.
                 if (WinHttpApi.WinHttpGetProxyForUrl(hSession, destinationUrl.ToString(), ref autoProxyOptions, ref proxyInfo))
                 {
-                    proxy = proxyInfo.lpszProxy;
+                    proxy = Marshal.PtrToStringUni(proxyInfo.lpszProxy);
+                    WinHttpApi.GlobalFree(proxyInfo.lpszProxy);
+                    WinHttpApi.GlobalFree(proxyInfo.lpszProxyBypass);
                     URL_Status.StatusCode = StatusCode.Normal; 
                 }
                 else

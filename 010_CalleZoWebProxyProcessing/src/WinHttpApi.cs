@@ -3,7 +3,8 @@
  * ReporterWebProxy.GetProxyForUrl uses for proxy discovery. Calls go in order: WinHttpOpen for a
  * session handle, then WinHttpGetProxyForUrl with that handle and both structs passed by
  * reference, then WinHttpCloseHandle. CharSet.Unicode makes string parameters and string struct
- * fields marshal as UTF-16 pointers, matching the wide-character WinHTTP API. Both structs use
+ * fields marshal as UTF-16 pointers, matching the wide-character WinHTTP API; the returned proxy
+ * strings are kept as pointers, read by the caller and freed with GlobalFree. Both structs use
  * sequential layout, so field order and widths must match the native structures, with each DWORD
  * marshaled as a 4-byte unsigned value and fAutoLoginIfChallenged as a 4-byte BOOL.
  */
@@ -119,6 +120,12 @@ namespace CalleZo.WebProxyProcessing
         public static extern int GetLastError();
 
         /// <summary>
+        /// GlobalFree frees the proxy strings that WinHttpGetProxyForUrl returns.
+        /// </summary>
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern IntPtr GlobalFree(IntPtr hMem);
+
+        /// <summary>
         /// Contains auto-proxy options used by WinHttpGetProxyForUrl.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
@@ -203,7 +210,7 @@ namespace CalleZo.WebProxyProcessing
             /// Null-terminated string that contains the detected proxy URL if the call is successful.
             /// The string should be freed using the Windows function GlobalFree.
             /// </summary>
-            public String lpszProxy;
+            public IntPtr lpszProxy;
 
             /// <summary>
             /// Null-terminated string that contains a whitespace-separated list
@@ -211,7 +218,7 @@ namespace CalleZo.WebProxyProcessing
             /// specified proxy. If the call is successful, the string should be freed
             /// using the Windows function GlobalFree.
             /// </summary>
-            public String lpszProxyBypass;
+            public IntPtr lpszProxyBypass;
         }        
     }
 }

@@ -96,6 +96,7 @@ namespace PelneRix.Tests
         [InlineData(CustomerConfiguredLogType.Trace, 9, true, true)]
         [InlineData(CustomerConfiguredLogType.FileLogging, 10, true, true)]
         [InlineData(CustomerConfiguredLogType.Trace, 5, true, true)]
+        [InlineData(CustomerConfiguredLogType.EventLogAndTrace, 5, true, true)]
         [InlineData(CustomerConfiguredLogType.Trace, -1, false, false)]
         [InlineData(CustomerConfiguredLogType.Off, 10, false, false)]
         public void TheTraceLevelDecidesWhatReachesTheTraceFile(CustomerConfiguredLogType type, int level, bool debugWritten, bool errorWritten)

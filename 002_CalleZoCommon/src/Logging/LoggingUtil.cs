@@ -88,6 +88,13 @@ namespace CalleZo.Common.Logging
       // _windowsEventLoggingLevel keeps its earlier value.
       if (customerConfiguredLogType == Constants.CustomerConfiguredLogType.EventLog || customerConfiguredLogType == Constants.CustomerConfiguredLogType.EventLogAndTrace)
       {
+        // Configure the NLogger.
+        NLog.LogManager.Configuration = GetWindowsEventLoggingConfiguration(customerConfiguredLogType, userConfiguredLogLevel, windowsEventLogName);
+
+        // Must do this AFTER this class has been initialized, and before the unexpected-level
+        // error below is logged through it.
+        _windowsEventLogger = new WindowsEventLogger(NLog.LogManager.GetLogger("OutlookReporterLogger"));
+
         // For the event log, 9 and 0 both mean ErrorOnly and 10 means All; the trace file maps 9
         // differently. -1 is handled by SetUpLogging before this point.
         if (userConfiguredLogLevel == 9)
@@ -103,12 +110,6 @@ namespace CalleZo.Common.Logging
           // than into the pre-setup cache.
           LogError($"Unexpected Trace level value found in UserSettings.xml file. Value is {userConfiguredLogLevel}. Current supported values are -1, 0, 9 or 10. Continuing with default value of 10.");
         }
-
-        // Configure the NLogger.
-        NLog.LogManager.Configuration = GetWindowsEventLoggingConfiguration(customerConfiguredLogType, userConfiguredLogLevel, windowsEventLogName);
-
-        // Must do this AFTER this class has been initialized.
-        _windowsEventLogger = new WindowsEventLogger(NLog.LogManager.GetLogger("OutlookReporterLogger"));
 
         // Cached messages are replayed only after _windowsEventLogger exists, because the replay
         // calls it directly.
