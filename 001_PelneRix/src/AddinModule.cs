@@ -326,8 +326,7 @@ namespace PelneRix
                 if (target is Microsoft.Office.Interop.Outlook.Selection)
                 {
                     // The Selection handed to this event belongs to the caller and is not released here.
-                    Microsoft.Office.Interop.Outlook.Selection outlookSelection = null;
-                    outlookSelection = target as Microsoft.Office.Interop.Outlook.Selection;
+                    Microsoft.Office.Interop.Outlook.Selection outlookSelection = target as Microsoft.Office.Interop.Outlook.Selection;
                     if (IsEmailOrMeetingRequestSelected(outlookSelection))
                     {
                         this.ExplorerContextMenuCommandBarButton.Enabled = true;
