@@ -24,13 +24,13 @@ namespace CalleZo.Common
                 // application it came from.
                 if (_outlookApplication == null)
                 {
-                    _outlookDefaultUSersDisplayName = String.Empty;
+                    _outlookDefaultUsersDisplayName = String.Empty;
                     return;
                 }
 
                 // Read once here through Session.CurrentUser; later changes to the session user
                 // are not picked up until the property is set again.
-                _outlookDefaultUSersDisplayName = _outlookApplication.Session.CurrentUser.Name;
+                _outlookDefaultUsersDisplayName = _outlookApplication.Session.CurrentUser.Name;
             }
             get
             {
@@ -43,7 +43,7 @@ namespace CalleZo.Common
         /// </summary>
         public static string OutlookDefaultUsersEmailAddress { get; set; }
 
-        internal static string _outlookDefaultUSersDisplayName = String.Empty;
+        internal static string _outlookDefaultUsersDisplayName = String.Empty;
         /// <summary>
         /// Gets the OutlookDefaultUsersDisplayName.  OutlookApplication property must be set prior to calling.
         /// </summary>
@@ -51,7 +51,7 @@ namespace CalleZo.Common
         {
             get
             {
-                return _outlookDefaultUSersDisplayName;
+                return _outlookDefaultUsersDisplayName;
             }
         }
 

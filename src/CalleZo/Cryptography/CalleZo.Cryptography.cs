@@ -44,14 +44,14 @@ namespace CalleZo.Cryptography {
         }
 
         public static string GetHashSha1(byte[] buffer) {
-            using (var msha1 = new SHA1Cng()) {
-                return msha1.ComputeHash(buffer).Aggregate(string.Empty, (current, b) => current + string.Format("{0:x2}", b));
+            using (var sha1 = new SHA1Cng()) {
+                return sha1.ComputeHash(buffer).Aggregate(string.Empty, (current, b) => current + string.Format("{0:x2}", b));
             }
         }
 
         public static string GetHashSha256(byte[] buffer) {
-            using (var mySHA256 = new SHA256CryptoServiceProvider()) {
-                return mySHA256.ComputeHash(buffer).Aggregate(string.Empty, (current, b) => current + string.Format("{0:x2}", b));
+            using (var sha256 = new SHA256CryptoServiceProvider()) {
+                return sha256.ComputeHash(buffer).Aggregate(string.Empty, (current, b) => current + string.Format("{0:x2}", b));
             }
         }
 
@@ -66,11 +66,11 @@ namespace CalleZo.Cryptography {
         private static Dictionary<string, RSACryptoServiceProvider> _publicKey_RSACryptoServiceProvider = new Dictionary<string, RSACryptoServiceProvider>();
         private static Dictionary<string, ModulusAndExponent> _publicKey_ModulusAndExponent = new Dictionary<string, ModulusAndExponent>();
 
-        public static bool SHA512VerifyDigitalSignature(string publicKey, byte[] dataCryptogropher_Key_And_IV, byte[] rsaSignature) {
+        public static bool SHA512VerifyDigitalSignature(string publicKey, byte[] signedData, byte[] rsaSignature) {
             lock (_publicKey_RSACryptoServiceProvider) {
                 if (!_publicKey_RSACryptoServiceProvider.ContainsKey(publicKey)) // Not in the dictionary so create and initialize values.
                     Add_RSACryptoServiceProvider_And_ModulusAndExponent(publicKey);
-                return _publicKey_RSACryptoServiceProvider[publicKey].VerifyData(dataCryptogropher_Key_And_IV, CryptoConfig.MapNameToOID("SHA512"), rsaSignature);
+                return _publicKey_RSACryptoServiceProvider[publicKey].VerifyData(signedData, CryptoConfig.MapNameToOID("SHA512"), rsaSignature);
             }
         }
 
@@ -135,8 +135,8 @@ namespace CalleZo.Cryptography {
                 else
                     throw new Exception("Unexpected modulus size byte order value " + sendUInt16.ToString());
 
-                byte[] tempRsaModulusSizeByrtes = { rsaModulusSizeByte, rsaModulusSizeExByte, 0x00, 0x00 };
-                Int32 rsaModulusSize = BitConverter.ToInt32(tempRsaModulusSizeByrtes, 0);
+                byte[] rsaModulusSizeBytes = { rsaModulusSizeByte, rsaModulusSizeExByte, 0x00, 0x00 };
+                Int32 rsaModulusSize = BitConverter.ToInt32(rsaModulusSizeBytes, 0);
 
                 if (binaryReader.ReadByte() == 0x00) // Was byte 0x00 a really byte or starting byte of next item?
                     rsaModulusSize -= 1;
@@ -162,9 +162,7 @@ namespace CalleZo.Cryptography {
 
                 _publicKey_RSACryptoServiceProvider.Add(publicKey, rsaCryptoServiceProvider);
 
-                BigInteger rsaModulusBigInteger = new BigInteger(rsaModulus);
-                BigInteger rsaExponentBigInteger = new BigInteger(rsaExponent);
-                _publicKey_ModulusAndExponent.Add(publicKey, new ModulusAndExponent(rsaModulusBigInteger, rsaExponentBigInteger));
+                _publicKey_ModulusAndExponent.Add(publicKey, new ModulusAndExponent(new BigInteger(rsaModulus), new BigInteger(rsaExponent)));
             } finally {
                 if (memoryStream != null) {
                     try {

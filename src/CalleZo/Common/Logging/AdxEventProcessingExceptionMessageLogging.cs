@@ -9,7 +9,7 @@ namespace CalleZo.Common.Logging
   {
     public static void LogException(Exception e, string eventMethodName, string additionalInfo)
     {
-      LogAdxEventExceptionMessageMessage(eventMethodName, e, additionalInfo, "AdxEventProcessingException.txt");
+      LogAdxEventExceptionMessage(eventMethodName, e, additionalInfo, "AdxEventProcessingException.txt");
     }
   }
 }

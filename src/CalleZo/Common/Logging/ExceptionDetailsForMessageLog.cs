@@ -102,21 +102,21 @@ namespace CalleZo.Common.Logging
       {
         // RuntimeWrappedException is a specialized generic runtime exception designed to force any exception object to
         // descend from System.Exception. It is similar to bodging an int into an object.
-        System.Type t = rwe.WrappedException.GetType();
-        if (t == (System.Type)null)
+        System.Type wrappedType = rwe.WrappedException.GetType();
+        if (wrappedType == null)
         {
           message.AppendLine(indent + "RuntimeWrappedException.WrappedException.GetType() returned NULL.");
         }
         else
         {
-          string n = t.FullName;
-          if (n == null)
+          string wrappedTypeName = wrappedType.FullName;
+          if (wrappedTypeName == null)
           {
             message.AppendLine(indent + "RuntimeWrappedException.WrappedException.GetType().FullName returned NULL.");
           }
           else
           {
-            message.AppendLine(indent + "RuntimeWrappedException Type - " + n);
+            message.AppendLine(indent + "RuntimeWrappedException Type - " + wrappedTypeName);
           }
         }
       }
@@ -145,15 +145,15 @@ namespace CalleZo.Common.Logging
           message.AppendLine(indent + "RuntimeWrappedException.ToString() - " + rwe.WrappedException.ToString());
         }
       }
-      catch (Exception typeException)
+      catch (Exception toStringException)
       {
-        StringBuilder typeExceptionBuilder = new StringBuilder();
-        typeExceptionBuilder.AppendLine();
-        typeExceptionBuilder.AppendLine(indent + "An exception occurred in call to RuntimeWrappedException.WrappedException.ToString().");
-        typeExceptionBuilder.AppendLine(indent + "  The exception message is: " + typeException.Message);
-        typeExceptionBuilder.AppendLine();
+        StringBuilder toStringExceptionBuilder = new StringBuilder();
+        toStringExceptionBuilder.AppendLine();
+        toStringExceptionBuilder.AppendLine(indent + "An exception occurred in call to RuntimeWrappedException.WrappedException.ToString().");
+        toStringExceptionBuilder.AppendLine(indent + "  The exception message is: " + toStringException.Message);
+        toStringExceptionBuilder.AppendLine();
 
-        message.Append(typeExceptionBuilder.ToString());
+        message.Append(toStringExceptionBuilder.ToString());
       }
 
       return message.ToString();
@@ -182,16 +182,16 @@ namespace CalleZo.Common.Logging
           message.AppendLine(indent + "comException.ToString() - " + toString);
         }
       }
-      catch (Exception typeException)
+      catch (Exception toStringException)
       {
-        StringBuilder typeExceptionBuilder = new StringBuilder();
-        typeExceptionBuilder.AppendLine();
-        typeExceptionBuilder.AppendLine(indent + "An exception occurred in call to COMException.ToString().");
-        typeExceptionBuilder.AppendLine(indent + "  The exception message is: " + typeException.Message);
-        typeExceptionBuilder.AppendLine();
+        StringBuilder toStringExceptionBuilder = new StringBuilder();
+        toStringExceptionBuilder.AppendLine();
+        toStringExceptionBuilder.AppendLine(indent + "An exception occurred in call to COMException.ToString().");
+        toStringExceptionBuilder.AppendLine(indent + "  The exception message is: " + toStringException.Message);
+        toStringExceptionBuilder.AppendLine();
 
         // AppendLine after a block that already ends in a blank line leaves an extra empty line.
-        message.AppendLine(typeExceptionBuilder.ToString());
+        message.AppendLine(toStringExceptionBuilder.ToString());
       }
 
       return message.ToString();

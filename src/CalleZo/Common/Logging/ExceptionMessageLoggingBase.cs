@@ -14,7 +14,7 @@ namespace CalleZo.Common.Logging
     // CRITICAL NOTE: Any changes to this class MUST be replicated to all related classes in the several Com Item Report 
     //    Processing Services AND Community Server!
 
-    protected static void LogAdxEventExceptionMessageMessage(string eventMethodName, Exception e, string additionalInfo, string logFileName)
+    protected static void LogAdxEventExceptionMessage(string eventMethodName, Exception e, string additionalInfo, string logFileName)
     {
       // Every helper swallows exceptions, so logging from an event handler can never throw back
       // into it.

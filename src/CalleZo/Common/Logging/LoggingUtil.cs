@@ -97,11 +97,11 @@ namespace CalleZo.Common.Logging
 
         // For the event log, 9 and 0 both mean ErrorOnly and 10 means All; the trace file maps 9
         // differently. -1 is handled by SetUpLogging before this point.
-        if (userConfiguredLogLevel == 9)
+        if (userConfiguredLogLevel == Constants.UserConfiguredLogLevel.TRACE_ALL_AND_EVENT_ONLY_ERROR_LOG_LEVELS)
           _windowsEventLoggingLevel = LoggingLevel.ErrorOnly;
-        else if (userConfiguredLogLevel == 10)
+        else if (userConfiguredLogLevel == Constants.UserConfiguredLogLevel.TRACE_AND_EVENT_ALL_LOG_LEVELS)
           _windowsEventLoggingLevel = LoggingLevel.All;
-        else if (userConfiguredLogLevel == 0)
+        else if (userConfiguredLogLevel == Constants.UserConfiguredLogLevel.TRACE_AND_EVENT_ONLY_ERROR_LOG_LEVELS)
           _windowsEventLoggingLevel = LoggingLevel.ErrorOnly;
         else
         {
@@ -121,15 +121,15 @@ namespace CalleZo.Common.Logging
     /// <summary>
     /// Retrieve and build the NLogger Configuration.
     /// </summary>
-    /// <param name="customerConfiguredlogLevel"></param>
+    /// <param name="userConfiguredLogLevel"></param>
     /// <returns></returns>
-    private static NLog.Config.LoggingConfiguration GetWindowsEventLoggingConfiguration(CalleZo.Common.Logging.Constants.CustomerConfiguredLogType customerConfiguredLogType, int userConfiguredlogLevel, string windowsEventLogName)
+    private static NLog.Config.LoggingConfiguration GetWindowsEventLoggingConfiguration(CalleZo.Common.Logging.Constants.CustomerConfiguredLogType customerConfiguredLogType, int userConfiguredLogLevel, string windowsEventLogName)
     {
       var config = new NLog.Config.LoggingConfiguration();
 
       // Adds a null target when logging is off; with type None this and the default case below
       // both add the same target name.
-      if (customerConfiguredLogType == Constants.CustomerConfiguredLogType.None || userConfiguredlogLevel == -1)
+      if (customerConfiguredLogType == Constants.CustomerConfiguredLogType.None || userConfiguredLogLevel == Constants.UserConfiguredLogLevel.NONE)
       {
         config.AddTarget("TalvivioReporterNullLogger", new NLog.Targets.NullTarget("TalvivioReporterNullLogger"));
       }
@@ -139,11 +139,11 @@ namespace CalleZo.Common.Logging
         case Constants.CustomerConfiguredLogType.EventLog:
           // Only level 10 adds the Info/Warn target; any other level gets Error and Fatal rules
           // only, whatever _windowsEventLoggingLevel says.
-          WindowsEventLogger.AddLoggingConfiguraton(config, userConfiguredlogLevel, windowsEventLogName);
+          WindowsEventLogger.AddLoggingConfiguration(config, userConfiguredLogLevel, windowsEventLogName);
           break;
 
         case Constants.CustomerConfiguredLogType.EventLogAndTrace:
-          WindowsEventLogger.AddLoggingConfiguraton(config, userConfiguredlogLevel, windowsEventLogName);
+          WindowsEventLogger.AddLoggingConfiguration(config, userConfiguredLogLevel, windowsEventLogName);
           break;
 
         default:
@@ -192,18 +192,18 @@ namespace CalleZo.Common.Logging
     /// <summary>
     /// Controls logging to Trace.txt files.
     /// </summary>
-    private static void InitializeTraceFileLogging(Constants.CustomerConfiguredLogType customerConfiguredLogType, int userConfiguredLogLevel, int userConfiguiredTraceLogMaxSize)
+    private static void InitializeTraceFileLogging(Constants.CustomerConfiguredLogType customerConfiguredLogType, int userConfiguredLogLevel, int userConfiguredTraceLogMaxSize)
     {
       // Trace logging is turned on only for Trace or EventLogAndTrace; any other type resets the
       // level to None.
       if (customerConfiguredLogType == Constants.CustomerConfiguredLogType.Trace || customerConfiguredLogType == Constants.CustomerConfiguredLogType.EventLogAndTrace)
       {
         // For the trace file both 9 and 10 mean All; only 0 limits it to errors.
-        if (userConfiguredLogLevel == 9)
+        if (userConfiguredLogLevel == Constants.UserConfiguredLogLevel.TRACE_ALL_AND_EVENT_ONLY_ERROR_LOG_LEVELS)
           _traceFileLoggingLevel = LoggingLevel.All;
-        else if (userConfiguredLogLevel == 10)
+        else if (userConfiguredLogLevel == Constants.UserConfiguredLogLevel.TRACE_AND_EVENT_ALL_LOG_LEVELS)
           _traceFileLoggingLevel = LoggingLevel.All;
-        else if (userConfiguredLogLevel == 0)
+        else if (userConfiguredLogLevel == Constants.UserConfiguredLogLevel.TRACE_AND_EVENT_ONLY_ERROR_LOG_LEVELS)
           _traceFileLoggingLevel = LoggingLevel.ErrorOnly;
         else
         {
@@ -213,7 +213,7 @@ namespace CalleZo.Common.Logging
 
         // Rotation runs once here, during setup. Trace.txt is not limited in size while the
         // program runs.
-        SetUpTraceFile(userConfiguiredTraceLogMaxSize);
+        SetUpTraceFile(userConfiguredTraceLogMaxSize);
 
         // Replay runs after rotation, so cached messages start a new Trace.txt when the old one
         // was rotated.
@@ -224,7 +224,7 @@ namespace CalleZo.Common.Logging
         _traceFileLoggingLevel = LoggingLevel.None;
     }
 
-    private static void SetUpTraceFile(int userConfiguiredTraceLogMaxSize)
+    private static void SetUpTraceFile(int userConfiguredTraceLogMaxSize)
     {
       var traceFileDirectoryLocation = Path.Combine(ProductConstants.AppDataFullDirectoryPath, ProductAppDataSubDirectoryPath);
 
@@ -247,7 +247,7 @@ namespace CalleZo.Common.Logging
         return;
 
       // A maximum of 0 or less rotates the file on every setup, even when it is empty.
-      if (activeTraceFile.Length >= userConfiguiredTraceLogMaxSize)
+      if (activeTraceFile.Length >= userConfiguredTraceLogMaxSize)
       {
         // Get the highest renumbered file.
         int highestTraceFileNumber = -1;
@@ -334,7 +334,7 @@ namespace CalleZo.Common.Logging
       {
         // The count is read outside the lock and exceptions are ignored, so writing logs can never
         // make the calling code fail.
-        if (_cachedDebugMessageForTraceLog.Count() >= MAX_NUMBER_OF_TRACE_FILE_DEBUG_CACHED_MESSAGES)
+        if (_cachedDebugMessageForTraceLog.Count >= MAX_NUMBER_OF_TRACE_FILE_DEBUG_CACHED_MESSAGES)
           WriteCachedDebugLogsToTraceFile("Debug Cache Full.");
       }
       catch { }
@@ -357,7 +357,7 @@ namespace CalleZo.Common.Logging
         {
           if (_preLoggingCreationCachedMessages != null)
           {
-            bool? isFileToTraceFileLoggingPossible = null;
+            bool? isTraceFileLoggingPossible = null;
             bool? isWindowsEventLoggingPossible = null;
             bool loggingIsNotPossible = true;
 
@@ -367,7 +367,7 @@ namespace CalleZo.Common.Logging
 
               // Log to Trace file if Trace file logging is possible (e.g. this system supports the Trace file logging or the current configuration is set to support Trace file logging).
               // Note that we can't know if this is the case at this time! We must assume it is.
-              if (isFileToTraceFileLoggingPossible == null || isFileToTraceFileLoggingPossible.Value == true)
+              if (isTraceFileLoggingPossible == null || isTraceFileLoggingPossible.Value)
               {
                 try
                 {
@@ -376,21 +376,21 @@ namespace CalleZo.Common.Logging
                   if (File.Exists(Path.Combine(ProductConstants.ProductAppDataFullDirectoryPath, TRACE_FILE_NAME)))
                   {
                     File.AppendAllText(Path.Combine(ProductConstants.ProductAppDataFullDirectoryPath, TRACE_FILE_NAME), formattedMessage);
-                    isFileToTraceFileLoggingPossible = true;
+                    isTraceFileLoggingPossible = true;
                     loggingIsNotPossible = false;
                   }
                   else
-                    isFileToTraceFileLoggingPossible = false;
+                    isTraceFileLoggingPossible = false;
                 }
                 catch
                 {
-                  isFileToTraceFileLoggingPossible = false;
+                  isTraceFileLoggingPossible = false;
                 }
               }
 
               // Log to Windows Event Log if Windows Event Logging is possible (e.g. this system supports Windows Event Logging or the current configuration is set to support Windows Event Logging).
               // NOTE CAREFULLY: This is not totally foolproof. It is possible that custom Windows Event Logging will not work on this machine/user.
-              if (isWindowsEventLoggingPossible == null || isWindowsEventLoggingPossible.Value == true)
+              if (isWindowsEventLoggingPossible == null || isWindowsEventLoggingPossible.Value)
               {
                 try
                 {
@@ -471,9 +471,7 @@ namespace CalleZo.Common.Logging
         if (_preLoggingCreationCachedMessages == null)
           _preLoggingCreationCachedMessages = new List<PreLoggingCreationCachedMessage>();
 
-        var preLoggingSetupCachedMessage = new PreLoggingCreationCachedMessage(messageLogType, message, exception);
-
-        _preLoggingCreationCachedMessages.Add(preLoggingSetupCachedMessage);
+        _preLoggingCreationCachedMessages.Add(new PreLoggingCreationCachedMessage(messageLogType, message, exception));
 
         return (true);
       }
@@ -568,7 +566,7 @@ namespace CalleZo.Common.Logging
       {
       }
     }
-    #endregion Pre-
+    #endregion Pre-Logging Creation Cached Messages
 
     #region Log Setup and Logging Methods
 
@@ -576,8 +574,8 @@ namespace CalleZo.Common.Logging
     /// Sets up logging.
     /// </summary>
     /// <param name="userConfiguredLogLevel"></param>
-    /// <param name="userConfiguiredTraceLogMaxSize"></param>
-    public static void SetUpLogging(Constants.CustomerConfiguredLogType customerConfiguredLogType, int userConfiguredLogLevel, int userConfiguiredTraceLogMaxSize)
+    /// <param name="userConfiguredTraceLogMaxSize"></param>
+    public static void SetUpLogging(Constants.CustomerConfiguredLogType customerConfiguredLogType, int userConfiguredLogLevel, int userConfiguredTraceLogMaxSize)
     {
       // Set first, so logging done during setup, such as the unexpected-level error, skips the
       // pre-setup cache.
@@ -589,7 +587,7 @@ namespace CalleZo.Common.Logging
 
       // -1 turns all logging off whatever the log type, and cached messages are dropped without
       // being written.
-      if (customerConfiguredLogType == Constants.CustomerConfiguredLogType.None || userConfiguredLogLevel == -1)
+      if (customerConfiguredLogType == Constants.CustomerConfiguredLogType.None || userConfiguredLogLevel == Constants.UserConfiguredLogLevel.NONE)
       {
         _preLoggingCreationCachedMessages = null;
         _windowsEventLoggingLevel = LoggingLevel.None;
@@ -604,7 +602,7 @@ namespace CalleZo.Common.Logging
         lock (_objectForLocking_PreLoggingCreationCachedMessages)
         {
           InitializeWindowsEventLogging(customerConfiguredLogType, userConfiguredLogLevel, WindowsEventLogName);
-          InitializeTraceFileLogging(customerConfiguredLogType, userConfiguredLogLevel, userConfiguiredTraceLogMaxSize);
+          InitializeTraceFileLogging(customerConfiguredLogType, userConfiguredLogLevel, userConfiguredTraceLogMaxSize);
 
           if (_preLoggingCreationCachedMessages != null)
           {
@@ -713,7 +711,7 @@ namespace CalleZo.Common.Logging
 
     #region Unit Testing Method
 
-    internal static void SetUpLogging(Constants.CustomerConfiguredLogType customerConfiguredLogType, int userConfiguredLogLevel, int userConfiguredTraceLogMaxSize, string unitTestingProductAppDataSubDirectoryPath, string unitTestingwindowsEventLogName, bool doNotSetUpLogging = false)
+    internal static void SetUpLogging(Constants.CustomerConfiguredLogType customerConfiguredLogType, int userConfiguredLogLevel, int userConfiguredTraceLogMaxSize, string unitTestingProductAppDataSubDirectoryPath, string unitTestingWindowsEventLogName, bool doNotSetUpLogging = false)
     {
       // Unlike the public SetUpLogging, this sets the sub-path and may skip setup, so tests can
       // run without a real event log.
@@ -728,7 +726,7 @@ namespace CalleZo.Common.Logging
       // the pre-setup cache.
       _setUpLoggingCalled = true;
 
-      if (customerConfiguredLogType == Constants.CustomerConfiguredLogType.None || userConfiguredLogLevel == -1)
+      if (customerConfiguredLogType == Constants.CustomerConfiguredLogType.None || userConfiguredLogLevel == Constants.UserConfiguredLogLevel.NONE)
       {
         _preLoggingCreationCachedMessages = null;
         _windowsEventLoggingLevel = LoggingLevel.None;
@@ -740,7 +738,7 @@ namespace CalleZo.Common.Logging
       {
         lock (_objectForLocking_PreLoggingCreationCachedMessages)
         {
-          InitializeWindowsEventLogging(customerConfiguredLogType, userConfiguredLogLevel, unitTestingwindowsEventLogName);
+          InitializeWindowsEventLogging(customerConfiguredLogType, userConfiguredLogLevel, unitTestingWindowsEventLogName);
           InitializeTraceFileLogging(customerConfiguredLogType, userConfiguredLogLevel, userConfiguredTraceLogMaxSize);
 
           if (_preLoggingCreationCachedMessages != null)

@@ -103,7 +103,7 @@ namespace CalleZo.Common.Logging
             sbMessageFormat.AppendLine(BEGIN_LOG);
             sbMessageFormat.AppendLine(LINE_SEPARATOR);
             // A null dateTime falls back to the current local time.
-            if (dateTime != null && dateTime.HasValue)
+            if (dateTime.HasValue)
             {
                 // Four fractional digits, e.g. 2020-01-02 03:04:05.1234.
                 sbMessageFormat.AppendLine(dateTime.Value.ToString(@"yyyy-MM-dd HH:mm:ss.ffff") ?? "");

@@ -25,7 +25,7 @@ namespace CalleZo.Common.Logging
     public void Info(string message)
     {
       // Only Info is guarded; the other methods rely on NLog's own level rules.
-      if (_nLogger.IsInfoEnabled == true)
+      if (_nLogger.IsInfoEnabled)
       {
         _nLogger.Info(message);
       }
@@ -56,7 +56,7 @@ namespace CalleZo.Common.Logging
       _nLogger.Warn(message);
     }
 
-    public static void AddLoggingConfiguraton(NLog.Config.LoggingConfiguration loggingConfiguration, int userConfiguredlogLevel, string windowsEventLogName)
+    public static void AddLoggingConfiguration(NLog.Config.LoggingConfiguration loggingConfiguration, int userConfiguredLogLevel, string windowsEventLogName)
     {
       // *********************************
       // Event Logs for Exceptions
@@ -79,7 +79,7 @@ namespace CalleZo.Common.Logging
       // *********************************
       // From most to least highly filtered/important: Debug, Info, Warn, Error, Fatal
 
-      if (userConfiguredlogLevel == 10)
+      if (userConfiguredLogLevel == Constants.UserConfiguredLogLevel.TRACE_AND_EVENT_ALL_LOG_LEVELS)
       {
         var eventLogTargetStandard = new NLog.Targets.EventLogTarget(LOG_NAME_STANDARD);
 

@@ -14,13 +14,13 @@ namespace CalleZo.Common.Utilities
         {
             // Two characters per byte, so any odd final character is ignored: "ABC" yields one
             // byte, 0xAB.
-            int nmbrChars = hex.Length / 2;
-            byte[] bytes = new byte[nmbrChars];
+            int byteCount = hex.Length / 2;
+            byte[] bytes = new byte[byteCount];
             // Throws NullReferenceException on null input. Convert.ToByte throws FormatException
             // for non-hex characters.
             using (var sr = new StringReader(hex))
             {
-                for (int i = 0; i < nmbrChars; i++)
+                for (int i = 0; i < byteCount; i++)
                 {
                     bytes[i] =
                          Convert.ToByte(new string(new char[2] { (char)sr.Read(), (char)sr.Read() }), 16);

@@ -2,9 +2,9 @@ using System.Text.RegularExpressions;
 
 namespace CalleZo.Common.RegularExpressions
 {
-    public class TralingHtmlRegEx : ReporterRegEx
+    public class TrailingHtmlRegEx : ReporterRegEx
     {
-        public TralingHtmlRegEx(string dataToValidate)
+        public TrailingHtmlRegEx(string dataToValidate)
             : base(dataToValidate)
         {
             // do nothing
