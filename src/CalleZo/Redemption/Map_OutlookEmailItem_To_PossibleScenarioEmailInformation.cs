@@ -266,13 +266,13 @@ namespace CalleZo.Redemption
         /// AddressEntry.Address, then AddressEntry.Name. A recipient that cannot be resolved
         /// throws.
         /// </summary>
-        public static void AddRecipients(List<string> recipentEmailAddresses, SafeRecipients redemptionSafeRecipients)
+        public static void AddRecipients(List<string> recipientEmailAddresses, SafeRecipients redemptionSafeRecipients)
         {
             // A list created here only replaces the local parameter, so the caller never sees the
             // addresses added to it.
-            if (recipentEmailAddresses == null)
+            if (recipientEmailAddresses == null)
             {
-                recipentEmailAddresses = new List<string>();
+                recipientEmailAddresses = new List<string>();
             }
 
             foreach (SafeRecipient redemptionSafeRecipient in redemptionSafeRecipients)
@@ -335,7 +335,7 @@ namespace CalleZo.Redemption
                 }
 
                 // Duplicates are not filtered, so a recipient listed twice is added twice.
-                recipentEmailAddresses.Add(recipientEmailAddress);
+                recipientEmailAddresses.Add(recipientEmailAddress);
             }
         }
 

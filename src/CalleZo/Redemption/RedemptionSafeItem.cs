@@ -194,8 +194,7 @@ namespace CalleZo.Redemption
                 // 0x39FE001F is the property tag for the SMTP address. The low word 001F marks it
                 // as a Unicode string.
                 int PR_SMTP_ADDRESS = 0x39FE001F;
-                var smtpEmailAddress = (string)MAPIUtils.HrGetOneProp(safeRecipient.AddressEntry.MAPIOBJECT, PR_SMTP_ADDRESS);
-                return smtpEmailAddress;
+                return (string)MAPIUtils.HrGetOneProp(safeRecipient.AddressEntry.MAPIOBJECT, PR_SMTP_ADDRESS);
             }
             catch (System.Exception)
             {
@@ -227,10 +226,8 @@ namespace CalleZo.Redemption
 
             // 0x7D001F is the transport headers tag, also a Unicode string. A message without
             // headers makes HrGetOneProp fail, and that error reaches the caller uncaught.
-            var PR_INTERNET_HEADERS = 0x7D001F;
-            var objectSupport = safeItem.Item;
-            var returnValue = (string)MAPIUtils.HrGetOneProp(objectSupport.MAPIOBJECT, PR_INTERNET_HEADERS);
-            return returnValue;
+            var PR_TRANSPORT_MESSAGE_HEADERS = 0x7D001F;
+            return (string)MAPIUtils.HrGetOneProp(safeItem.Item.MAPIOBJECT, PR_TRANSPORT_MESSAGE_HEADERS);
         }
 
         public static void Send(object item)
@@ -239,7 +236,6 @@ namespace CalleZo.Redemption
 
             try
             {
-                safeItem = null;
                 // Only Outlook MailItem and MeetingItem are accepted. Any other type throws before
                 // a Redemption object is created, so the finally block releases a null reference.
                 if (item is Microsoft.Office.Interop.Outlook.MailItem)

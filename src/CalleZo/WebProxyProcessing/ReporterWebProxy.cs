@@ -24,7 +24,7 @@ namespace CalleZo.WebProxyProcessing
     public class ReporterWebProxy
     {
         /// <summary>
-        /// WebProxy object determined by the Determine_SystemNetWebProxy() method.
+        /// WebProxy object determined by the DetermineSystemNetWebProxy() method.
         /// </summary>
         public WebProxy Proxy { get; private set; }
 
@@ -63,10 +63,10 @@ namespace CalleZo.WebProxyProcessing
             // Must run before the credential step, because it creates the Proxy instance whose
             // Credentials are set below. On any non-Normal status the result is passed back
             // unchanged, and Proxy keeps whatever it held before this call.
-            StatusResult determineSystemwebProxyStatus = DetermineSystemNetWebProxy(uri, webProxyInfo);
-            if (determineSystemwebProxyStatus.StatusCode != StatusCode.Normal)
+            StatusResult determineSystemNetWebProxyStatus = DetermineSystemNetWebProxy(uri, webProxyInfo);
+            if (determineSystemNetWebProxyStatus.StatusCode != StatusCode.Normal)
             {
-                return determineSystemwebProxyStatus;
+                return determineSystemNetWebProxyStatus;
             }
 
             // ******* At this point a proxy has been created and has been assigned to the class property Proxy.
@@ -76,10 +76,9 @@ namespace CalleZo.WebProxyProcessing
             // Create the proxy with the given userName (and webProxyInfo.DecryptedPassword) Credentials.
             // An example of a userName we would override the Proxy's Credentials with: 'X\userName' where X is a domain name and 'userName' is a windows user name.
 
-            if (!String.IsNullOrWhiteSpace(webProxyInfo.UserName.Trim()))
+            if (!String.IsNullOrWhiteSpace(webProxyInfo.UserName))
             {
-                StatusResult userNameProcessingStatus = DetermineNetworkCredential(webProxyInfo.UserName, webProxyInfo.DecryptedPassword);
-                return userNameProcessingStatus;
+                return DetermineNetworkCredential(webProxyInfo.UserName, webProxyInfo.DecryptedPassword);
             }
             else
             {
@@ -130,14 +129,14 @@ namespace CalleZo.WebProxyProcessing
                 // DOMAIN\USERNAME. This string is split on the '\' character producing two tokens,
                 // the first token being [0] and the second token being [userNameParts.Length - 1].
 
-                string domainAndServenPortInfo = userNameParts[0];
+                string domain = userNameParts[0];
                 string userNameLessDomain = userNameParts[userNameParts.Length - 1];
 
                 try
                 {
                     // The NetworkCredential constructor takes its arguments in the order user,
                     // password, domain.
-                    this.Proxy.Credentials = new NetworkCredential(userNameLessDomain, decryptedPassword, domainAndServenPortInfo);
+                    this.Proxy.Credentials = new NetworkCredential(userNameLessDomain, decryptedPassword, domain);
                     userNameProcessingStatus.StatusCode = StatusCode.Normal;
                 }
                 catch (Exception ex)
@@ -213,7 +212,7 @@ namespace CalleZo.WebProxyProcessing
                 // through DHCP and DNS and evaluate it for url. On failure its status is returned
                 // as is, and no new WebProxy is created.
                 StatusResult determineProxyForUrlStatus = GetProxyForUrl(url, ref proxyUrl);
-                if (!(determineProxyForUrlStatus.StatusCode == StatusCode.Normal))
+                if (determineProxyForUrlStatus.StatusCode != StatusCode.Normal)
                 {
                     return determineProxyForUrlStatus;
                 }
@@ -317,7 +316,7 @@ namespace CalleZo.WebProxyProcessing
                 // Same flow as the auto-detect branch, except that WinHTTP evaluates the script at
                 // ProxyScriptPath instead of discovering one. A failed lookup returns WinHTTP's
                 // status and leaves Proxy untouched.
-                if (!(determineProxyForUrlStatus.StatusCode == StatusCode.Normal))
+                if (determineProxyForUrlStatus.StatusCode != StatusCode.Normal)
                 {
                     return determineProxyForUrlStatus;
                 }
@@ -402,10 +401,10 @@ namespace CalleZo.WebProxyProcessing
 
             IntPtr hSession;
 
-            StatusResult URL_Status = new StatusResult();
+            StatusResult proxyForUrlStatus = new StatusResult();
             // Starts as Normal; only an exception or a false return from the lookup switches it to
             // Error.
-            URL_Status.StatusCode = StatusCode.Normal;
+            proxyForUrlStatus.StatusCode = StatusCode.Normal;
 
             WinHttpApi.WinHttpAutoProxyOptions autoProxyOptions;
             WinHttpApi.WinHttpProxyInfo         proxyInfo;
@@ -423,11 +422,11 @@ namespace CalleZo.WebProxyProcessing
                     "An exception was encountered while calling WinHttpApi.WinHttpOpen" +
                     " | pwszUserAgent = 'User', dwAccessType = WinHttpApi.WINHTTP_ACCESS_TYPE_DEFAULT_PROXY");
 
-                URL_Status.StatusCode = StatusCode.Error;
-                URL_Status.ErrorMessage = ex.Message;
-                URL_Status.Exception = ex;
+                proxyForUrlStatus.StatusCode = StatusCode.Error;
+                proxyForUrlStatus.ErrorMessage = ex.Message;
+                proxyForUrlStatus.Exception = ex;
 
-                return URL_Status;
+                return proxyForUrlStatus;
             }
 
             // New structs start zeroed, so lpszAutoConfigUrl stays null and the reserved fields
@@ -465,15 +464,15 @@ namespace CalleZo.WebProxyProcessing
                     proxy = Marshal.PtrToStringUni(proxyInfo.lpszProxy);
                     WinHttpApi.GlobalFree(proxyInfo.lpszProxy);
                     WinHttpApi.GlobalFree(proxyInfo.lpszProxyBypass);
-                    URL_Status.StatusCode = StatusCode.Normal; 
+                    proxyForUrlStatus.StatusCode = StatusCode.Normal; 
                 }
                 else
                 {
                     // A false return raises no exception, so the message is set here and logged
                     // through the status object, and proxy stays empty.
-                    URL_Status.ErrorMessage = "The call to WinHttpApi.WinHttpGetProxyForUrl returned false.";
-                    URL_Status.StatusCode = StatusCode.Error;
-                    URL_Status.LogErrorAndOrExceptionMessage("", "");
+                    proxyForUrlStatus.ErrorMessage = "The call to WinHttpApi.WinHttpGetProxyForUrl returned false.";
+                    proxyForUrlStatus.StatusCode = StatusCode.Error;
+                    proxyForUrlStatus.LogErrorAndOrExceptionMessage("", "");
                 }
             }
             catch (Exception ex)
@@ -484,9 +483,9 @@ namespace CalleZo.WebProxyProcessing
                     string.Format("An exception was encountered when interfacing with {0}" +
                                   " | destinationUrl = '{1}'", "WinHttpApi", destinationUrl));
 
-                URL_Status.StatusCode = StatusCode.Error;
-                URL_Status.ErrorMessage = ex.Message;
-                URL_Status.Exception = ex;
+                proxyForUrlStatus.StatusCode = StatusCode.Error;
+                proxyForUrlStatus.ErrorMessage = ex.Message;
+                proxyForUrlStatus.Exception = ex;
             }
 
             //
@@ -506,7 +505,7 @@ namespace CalleZo.WebProxyProcessing
             }
 
             // Normal only when WinHttpGetProxyForUrl returned true and did not throw.
-            return URL_Status;
+            return proxyForUrlStatus;
         }
     }
 }

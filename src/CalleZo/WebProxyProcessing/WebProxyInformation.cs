@@ -47,7 +47,7 @@ namespace CalleZo.WebProxyProcessing
         /// </summary>
         public WebProxyInformation()
         {
-            this.ProxyType = ConfigurationManagement.ConfigurationManager.Instance.UserSettings.ProxyType;
+            this.ProxyType = ConfigurationManager.Instance.UserSettings.ProxyType;
 
             // Note: We use ConfigurationManager.Instance.UserSettings instead of "Properties.TalvivioSettings.Default"
             //       because we use some methods in XmlSettingsFileBase to help manage the conifg file like GetSetting() instead
@@ -62,10 +62,10 @@ namespace CalleZo.WebProxyProcessing
             this.DecryptedPassword = TalvivioCryptography.DecryptTextFromMemory(encryptedPasswordBytes);
 
             // A missing or empty value, or "0", means no bypass for local addresses; any other value enables it.
-            string txtSetting = ConfigurationManager.Instance.UserSettings.GetSetting("BypassProxyOnLocal", null);
-            if (!string.IsNullOrEmpty(txtSetting))
+            string bypassProxyOnLocalSetting = ConfigurationManager.Instance.UserSettings.GetSetting("BypassProxyOnLocal", null);
+            if (!string.IsNullOrEmpty(bypassProxyOnLocalSetting))
             {
-                this.BypassProxyOnLocal = txtSetting != "0" ? true : false;
+                this.BypassProxyOnLocal = bypassProxyOnLocalSetting != "0";
             }
 
             // Each of these is used only by the ProxyType branch that needs it, so the null
