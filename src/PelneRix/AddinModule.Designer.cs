@@ -380,18 +380,18 @@ namespace PelneRix
         internal void SetUpLogging(string messagesFromDetermineOutlookDefaultEmailAddress)
         {
             CalleZo.Common.Logging.Constants.CustomerConfiguredLogType loggingType = CalleZo.Common.Logging.Constants.CustomerConfiguredLogType.DisplayMessage;
-            int maxTraceFileCount = -1;
-            int maxTraceFileLengthInBytes = 1000000;
+            int userConfiguredLogLevel = CalleZo.Common.Logging.Constants.UserConfiguredLogLevel.NONE;
+            int maxTraceFileLengthInBytes = UserSettingsFile.DEFAULT_TRACE_FILE_MAX_SIZE;
             string errorMessage = string.Empty;
             try
             {
                 loggingType = SetupLoggingHelper.GetSettingsFileLogType();
                 if (loggingType == CalleZo.Common.Logging.Constants.CustomerConfiguredLogType.FileLogging || loggingType == CalleZo.Common.Logging.Constants.CustomerConfiguredLogType.FileAndDisplayLogging)
                 {
-                    errorMessage = SetupLoggingHelper.GetTraceLoggingInformation(out maxTraceFileCount, out maxTraceFileLengthInBytes, OutlookDefaultEmailAddressArmor);
+                    errorMessage = SetupLoggingHelper.GetTraceLoggingInformation(out userConfiguredLogLevel, out maxTraceFileLengthInBytes, OutlookDefaultEmailAddressArmor);
                 }
-                LoggingUtil.SetUpLogging(loggingType, maxTraceFileCount, maxTraceFileLengthInBytes);
-                InitializationFailureMessageLogging.DeleteInitilizationFailureFile("Failure To Setup Logging.txt");
+                LoggingUtil.SetUpLogging(loggingType, userConfiguredLogLevel, maxTraceFileLengthInBytes);
+                InitializationFailureMessageLogging.DeleteInitializationFailureFile("Failure To Setup Logging.txt");
                 if (!string.IsNullOrEmpty(messagesFromDetermineOutlookDefaultEmailAddress))
                 {
                     LoggingUtil.LogDebug(messagesFromDetermineOutlookDefaultEmailAddress);
@@ -412,7 +412,7 @@ namespace PelneRix
             try
             {
                 ConfigurationManager.Instance.Load(OutlookDefaultEmailAddressArmor);
-                InitializationFailureMessageLogging.DeleteInitilizationFailureFile("Failure to Load Configuration Values.txt");
+                InitializationFailureMessageLogging.DeleteInitializationFailureFile("Failure to Load Configuration Values.txt");
                 return true;
             }
             catch (Exception exception)
@@ -445,14 +445,12 @@ namespace PelneRix
             ButtonImages.LoadButtonImages();
             this.imageList1616.Images.Clear();
             Bitmap img16 = new Bitmap(ButtonImages.Report16Image);
-            var transparentColor = Color.FromArgb(0, 0, 0, 0);
             for (int x = 0; x < img16.Width; x++)
             {
                 for (int y = 0; y < img16.Height; y++)
                 {
                     bool isTransparent = img16.GetPixel(x, y).A == 0;
-                    bool isTransparentOld = img16.GetPixel(x, y) == transparentColor;
-                    if (isTransparent || isTransparentOld)
+                    if (isTransparent)
                     {
                         img16.SetPixel(x, y, Color.Fuchsia);
                     }
@@ -483,7 +481,7 @@ namespace PelneRix
         internal void LogStartMessage()
         {
             StringBuilder consoleMessage = new StringBuilder();
-            consoleMessage.Append("* Talvivio Reporter started (5.0.4). ");
+            consoleMessage.Append("* Talvivio Reporter started (" + ProductConstants.PRODUCT_VERSION_OUTLOOK + "). ");
             consoleMessage.Append("OS Version: " + Environment.OSVersion.VersionString + " ");
             consoleMessage.Append("(" + (Environment.Is64BitOperatingSystem ? "x64" : "x86") + "), ");
             consoleMessage.Append("Outlook Version: " + OutlookApplication.Version + ", " + (IntPtr.Size == 8 ? "x64" : "x86") + ".");

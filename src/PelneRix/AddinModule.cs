@@ -147,7 +147,7 @@ namespace PelneRix
                 {
                     RegisterAddinThread = null;
                 }
-                (AddinModule.CurrentInstance as AddinModule).SendMessage(WM_UPDATE_CONTROLS);
+                AddinModule.CurrentInstance.SendMessage(WM_UPDATE_CONTROLS);
             }
         }
 
@@ -346,7 +346,7 @@ namespace PelneRix
                 catch
                 {
                 }
-                AdxEventProcessingExceptionMessageLogging.LogException(exception, "OutlookAppEvents_ItemContextMenuDisplay()", extraMessage.ToString());
+                AdxEventProcessingExceptionMessageLogging.LogException(exception, "OutlookAppEvents_ItemContextMenuDisplay()", extraMessage);
             }
         }
 
@@ -584,7 +584,7 @@ namespace PelneRix
                     {
                         return true;
                     }
-                    if (ConfigurationManager.Instance.Settings.DoesSettingExists("LogEventOrder"))
+                    if (ConfigurationManager.Instance.Settings.SettingExists("LogEventOrder"))
                     {
                         _logEventOrder = true;
                     }

@@ -9,11 +9,6 @@ namespace PelneRix
     /// </summary>
     public static class ButtonImages
     {
-        static ButtonImages()
-        {
-
-        }
-
         public static void LoadButtonImages()
         {
             string currentPath = AppDomain.CurrentDomain.BaseDirectory;

@@ -18,10 +18,10 @@ namespace PelneRix
         /// <summary>
         /// Delete file "Initilization Failure Message.txt" if it exists.
         /// </summary>
-        public static void DeleteInitilizationFailureFile(string initilizationFailureFileName)
+        public static void DeleteInitializationFailureFile(string initializationFailureFileName)
         {
             // The path is built outside the try, so a failure while building it is not swallowed.
-            string fullFilePathName = GetFileFullPathName(initilizationFailureFileName);
+            string fullFilePathName = GetFileFullPathName(initializationFailureFileName);
             try
             {
                 if (File.Exists(fullFilePathName))
@@ -47,7 +47,7 @@ namespace PelneRix
             loggingFailureContext.AppendLine("This means that, other than this message, no error or exception logging will take place.");
             // Unlike the other entry points, this one cannot rely on LoggingUtil for anything
             // beyond the event log name.
-            LogInitilizationExceptionMessage(e,loggingFailureContext.ToString(), "Failure To Setup Logging.txt");
+            LogInitializationExceptionMessage(e,loggingFailureContext.ToString(), "Failure To Setup Logging.txt");
         }
 
         /// <summary>
@@ -60,8 +60,8 @@ namespace PelneRix
             AddCommonMessageHeader(sb);
             sb.AppendLine(message);
             // Appends to the file rather than overwriting it, so repeated failures pile up until
-            // DeleteInitilizationFailureFile runs.
-            LogInititilizationFailureMessage(sb.ToString(), "Failure to Determine Default Users Email Address.txt");
+            // DeleteInitializationFailureFile runs.
+            LogInitializationFailureMessage(sb.ToString(), "Failure to Determine Default Users Email Address.txt");
         }
 
         /// <summary>
@@ -72,20 +72,20 @@ namespace PelneRix
         {
             var context = new StringBuilder();
             context.AppendLine("An exception occurred while trying to load configuration setting values.");
-            LogInitilizationExceptionMessage(e, context.ToString(), "Failure to Load Configuration Values.txt");
+            LogInitializationExceptionMessage(e, context.ToString(), "Failure to Load Configuration Values.txt");
         }
 
         /// <summary>
         /// Write an initilization failure message to the <b>Initilization Failure Messages.txt</b> file and the Windows Event Log.
         /// </summary>
         /// <param name="message">The message to write.</param>
-        /// <param name="initilizationFailureFileName">The name of the file to hold the failure message.</param>
-        public static void LogInititilizationFailureMessage(string message, string initilizationFailureFileName)
+        /// <param name="initializationFailureFileName">The name of the file to hold the failure message.</param>
+        public static void LogInitializationFailureMessage(string message, string initializationFailureFileName)
         {
             //append this message to the file named "Initilization Failure Message.txt" in the %LocalApplicationData% folder (C:\Users\your user name\AppData\Local\Talvivio)
             try
             {
-                string fullFilePathName = GetFileFullPathName(initilizationFailureFileName);
+                string fullFilePathName = GetFileFullPathName(initializationFailureFileName);
                 // The containing directory is not created here; if it is missing, the write fails
                 // silently and only the event log entry is attempted.
                 File.AppendAllText(fullFilePathName, message.ToString());
@@ -100,15 +100,14 @@ namespace PelneRix
             try
             {
                 // Writes only to an event log that already exists; the log is never created here.
-                if (EventLog.Exists(LoggingUtil.WindowsEventLogName) == true)
+                if (EventLog.Exists(LoggingUtil.WindowsEventLogName))
                 {
                     EventLog.WriteEntry(LoggingUtil.WindowsEventLogName, message.ToString(), EventLogEntryType.Error);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // The exception is caught only so that a failure here can never stop startup.
-                string s = ex.Message;
                 //don't care if this fails...just continue along or we could go into an infinite loop since this is the fail-safe logger.
             }
         }
@@ -145,8 +144,8 @@ namespace PelneRix
         /// </summary>
         /// <param name="e">The exception to log.</param>
         /// <param name="context">The context string to log with the message.</param>
-        /// <param name="initilizationFailureFileName">The name of the file to hold the failure message.</param>
-        private static void LogInitilizationExceptionMessage(Exception e, string context, string initilizationFailureFileName)
+        /// <param name="initializationFailureFileName">The name of the file to hold the failure message.</param>
+        private static void LogInitializationExceptionMessage(Exception e, string context, string initializationFailureFileName)
         {
             var sb = new StringBuilder();
             AddCommonMessageHeader(sb);
@@ -167,7 +166,7 @@ namespace PelneRix
                 sb.AppendLine("");
                 sb.AppendLine("  ---Inner exception Stack Trace = " + e.InnerException.StackTrace);
             }
-            LogInititilizationFailureMessage(sb.ToString(), initilizationFailureFileName);
+            LogInitializationFailureMessage(sb.ToString(), initializationFailureFileName);
         }
         #endregion private methods
     }

@@ -10,7 +10,6 @@
  * ConfigurationManager.Instance user settings.
  */
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 using System.Net;
@@ -137,7 +136,7 @@ namespace PelneRix
                                                                                 "The email will be treated as a suspicious email");
                                 return false;
                             }
-                            if (validationResult.IsValidScenario == false)
+                            if (!validationResult.IsValidScenario)
                             {
                                 LoggingUtil.LogWarning("Although the email was recognized as a scenario email, it scenario validation failed. It will be treated as a suspicious email. Validation failure message - '" + validationResult.ErrorMessage + "'");
                                 return false;
@@ -147,19 +146,19 @@ namespace PelneRix
                             // All others use SimulatorURL with "/email" appended. The Uri
                             // constructor throws on a null or relative string, and that exception
                             // ends in the catch, so the method returns false.
-                            Uri legacyIxteTroUri = null;
+                            Uri checkInUri = null;
                             if (isScenarioResult.ContainsOnlyLegacyHeaders)
                             {
                                 // Although *technically* the email check-in report is same report as with "check in" process, it is different 
                                 //    mostly due to the difference in header structure
-                                legacyIxteTroUri = new Uri(scenarioProcessor.LegacyFenvaVioHeaderUri);
+                                checkInUri = new Uri(scenarioProcessor.LegacyFenvaVioHeaderUri);
                             }
                             else
                             {
-                                legacyIxteTroUri = new Uri(scenarioProcessor.SimulatorURL + "/email");
+                                checkInUri = new Uri(scenarioProcessor.SimulatorURL + "/email");
                             }
 
-                            ScenarioCheckin scenarioCheckin = new ScenarioCheckin(legacyIxteTroUri);
+                            ScenarioCheckIn scenarioCheckin = new ScenarioCheckIn(checkInUri);
                             // A failed check-in does not stop scenario handling by itself. A
                             // failure on an email with new headers, or a non-offline failure on a
                             // legacy-only email, still falls through to
@@ -167,7 +166,7 @@ namespace PelneRix
                             StatusResult checkInReportResult = scenarioCheckin.DoCheckIn(PROCESSED_AS_A_SCENARIO);
 
                             if ((checkInReportResult.StatusCode != StatusCode.Success) &&
-                                (isScenarioResult.ContainsOnlyLegacyHeaders == true))
+                                isScenarioResult.ContainsOnlyLegacyHeaders)
                             {
                                 // If the only reason for the scenario processing failure was that the machine is probably offline, the add-in will need 
                                 //  to do some special processing for offline scenario emails that contain ONLY legacy headers. 
@@ -248,7 +247,7 @@ namespace PelneRix
             ShowScenarioDialog();
             // With forwarding enabled, SendScenarioEmailAsSuspiciousEmail increments c1 again. For
             // example, c1 at 3 ends at 5 when forwarding is on and at 4 when it is off.
-            ConfigurationManager.Instance.UserSettings.IncrementSetting("c1", true);
+            ConfigurationManager.Instance.UserSettings.IncrementSetting(Settings.c1, true);
 
             LoggingUtil.LogDebug("Checking for the existence and value of setting OfflineScenarioForward.");
             // The default is "0" when the setting is absent. Only the exact string "1" enables
@@ -313,19 +312,19 @@ namespace PelneRix
             // By sending 'null' values for the constructor, 2 things happen:
             //   1. EmailReporter uses the Outlook email/meeting request objects already in the GLOBALS object   - it doesn't need to create another duplicate.
             //   2. This alone prevents the cache logging feature of the add-in from doing its job (which is good in this situation)
-            EmailReporter reporter = new EmailReporter((string)null, (List<bool>)null);
+            EmailReporter reporter = new EmailReporter(null, null);
 
             // For the case of EmailReporter() constructor presence, these counters are normally incremented
             //   by the call to 'ReportSuspiciuousEmail.Instance.SendEmail()' in EmailReporter.ReportEmail()
-            ConfigurationManager.Instance.UserSettings.IncrementSetting("c1", true);
+            ConfigurationManager.Instance.UserSettings.IncrementSetting(Settings.c1, true);
 
             // Decrement c2 counter (EmailReporter.ReportEmail() increments it)
-            int currentC2Count = ConfigurationManager.Instance.UserSettings.GetSettingAsInt("c2", 0);
+            int currentC2Count = ConfigurationManager.Instance.UserSettings.GetSettingAsInt(Settings.c2, 0);
             // c2 is lowered before ReportEmail and written back afterwards. For example, with c2
             // at 5, the value 4 is stored, ReportEmail runs, and then 5 is stored again.
             currentC2Count--;
             // The trailing true is passed to every settings update and increment in this class.
-            ConfigurationManager.Instance.UserSettings.UpdateSetting("c2", currentC2Count.ToString(), true);
+            ConfigurationManager.Instance.UserSettings.UpdateSetting(Settings.c2, currentC2Count.ToString(), true);
 
                                     
             // This report covers the item already held in Globals, since the reporter was built
@@ -335,7 +334,7 @@ namespace PelneRix
             // currentC2Count still holds the lowered local value, so incrementing it yields the
             // value read before the call. Writing it overwrites whatever ReportEmail left in c2.
             currentC2Count++;   // Set counter back to what it was
-            ConfigurationManager.Instance.UserSettings.UpdateSetting("c2", currentC2Count.ToString(), true);
+            ConfigurationManager.Instance.UserSettings.UpdateSetting(Settings.c2, currentC2Count.ToString(), true);
 
             // The report status is returned unchanged; the counter handling above never alters it.
             return reportResult;
@@ -355,14 +354,13 @@ namespace PelneRix
                 return;
             }
 
-            // The topmost flag is always false here, so the dialog is not kept in the
-            // active-window group.
-            bool isConfirmOnTopmost = false;    // Passing value 'true' to the constructor will force the dialog window to always stay in the 'active window' group
+            // Always false here, so the dialog is never forced to right-to-left.
+            bool mockFlowDirectionIsRightToLeft = false;
             // This is a case-insensitive match against the full tag only. For example, "EN-us"
             // gives true, while "en" or "en-GB" gives false.
             bool isLanguageEnglish = (ConfigurationManager.Instance.Language.LanguageToUse.ToLower() == "en-US".ToLower());
 
-            ScenarioDialog userNotificationDialog = new ScenarioDialog(isConfirmOnTopmost, isLanguageEnglish);
+            ScenarioDialog userNotificationDialog = new ScenarioDialog(mockFlowDirectionIsRightToLeft, isLanguageEnglish);
 
             // Title, button text and accessibility text are all read from the language settings.
             // The first two fall back to fixed values when blank.
@@ -417,7 +415,7 @@ namespace PelneRix
         {
             // Matches only the c1 increment of the real path; c2 is left alone and nothing is
             // reported.
-            ConfigurationManager.Instance.UserSettings.IncrementSetting("c1", true);
+            ConfigurationManager.Instance.UserSettings.IncrementSetting(Settings.c1, true);
 
             StatusResult result = new StatusResult();
             // A new StatusResult always reports success, so callers take their success branch in

@@ -82,7 +82,7 @@ namespace PelneRix
             LoggingUtil.LogDebug("Email is not a scenario email. Sending a report...");
 
             //Are we running a unit test?
-            if (IsUnitTest == true)
+            if (IsUnitTest)
             {
                 // Skips the dialog and the real report, but still bumps the same "c2" counter that
                 // a successful report bumps.
@@ -126,29 +126,29 @@ namespace PelneRix
             #endregion Get custom checkbox text values
 
             #region Accessibility strings
-            var accessSuspciousOkButton = ConfigurationManager.Instance.Language.GetSetting("AccSuspiciousOKButton", string.Empty);
-            var accessSuspciousCancelButton = ConfigurationManager.Instance.Language.GetSetting("AccSuspiciousCancelButton", string.Empty);
-            var accessSuspciousCommentTextBox = ConfigurationManager.Instance.Language.GetSetting("AccUserInputCommentTextBox", string.Empty);
+            var accessSuspiciousOkButton = ConfigurationManager.Instance.Language.GetSetting("AccSuspiciousOKButton", string.Empty);
+            var accessSuspiciousCancelButton = ConfigurationManager.Instance.Language.GetSetting("AccSuspiciousCancelButton", string.Empty);
+            var accessSuspiciousCommentTextBox = ConfigurationManager.Instance.Language.GetSetting("AccUserInputCommentTextBox", string.Empty);
             // Only the comment box gets a default accessible name; the two button names may stay
             // empty.
-            if (string.IsNullOrWhiteSpace(accessSuspciousCommentTextBox))
+            if (string.IsNullOrWhiteSpace(accessSuspiciousCommentTextBox))
             {
-                accessSuspciousCommentTextBox = "User input comments";
+                accessSuspiciousCommentTextBox = "User input comments";
             }
             #endregion Accessibility strings
 
-            // Always false here, so the dialog is always built for the non-enterprise case.
-            var isEnterpriseSubscription = false;
+            // Always false here, so the dialog is never forced to right-to-left.
+            var mockFlowDirectionIsRightToLeft = false;
             // Compares case-insensitively by lowering both sides, so "EN-us" also counts as
             // English. LanguageToUse must not be null.
             var isEnglish = ConfigurationManager.Instance.Language.LanguageToUse.ToLower() == "en-US".ToLower();
             //get user comments and confidence level
-            var suspiciousDialog = new SuspiciousDialog(isEnterpriseSubscription, isEnglish);
-            suspiciousDialog.SetText(suspiciousTitle, reportedMessage, btnOkText, accessSuspciousOkButton, btnCancelText, accessSuspciousCancelButton, commentsLabelText, accessSuspciousCommentTextBox, checkboxOneLabelText, checkboxTwoLabelText, checkboxThreeLabelText, checkboxFourLabelText);
+            var suspiciousDialog = new SuspiciousDialog(mockFlowDirectionIsRightToLeft, isEnglish);
+            suspiciousDialog.SetText(suspiciousTitle, reportedMessage, btnOkText, accessSuspiciousOkButton, btnCancelText, accessSuspiciousCancelButton, commentsLabelText, accessSuspiciousCommentTextBox, checkboxOneLabelText, checkboxTwoLabelText, checkboxThreeLabelText, checkboxFourLabelText);
             suspiciousDialog.ShowDialog();
 
             // Closing the dialog any other way than OK is treated as a cancel.
-            if (suspiciousDialog.OkButtonClicked == true)
+            if (suspiciousDialog.OkButtonClicked)
             {
                 //user wishes to do the action
                 StatusResult sr = null;
@@ -181,7 +181,7 @@ namespace PelneRix
                 if (sr.StatusCode == StatusCode.Success)
                 {
                     LoggingUtil.LogDebug("Successfully reported suspicious email.");
-                    ConfigurationManager.Instance.UserSettings.IncrementSetting("c2", true);
+                    ConfigurationManager.Instance.UserSettings.IncrementSetting(Settings.c2, true);
                 }
                 else
                 {
@@ -206,17 +206,7 @@ namespace PelneRix
             try
             {
                 //call the backend routines to do the actual reporting
-                EmailReporter er = null;
-                // Both branches end up passing the same values, because when both are null the
-                // else branch also passes null, null.
-                if (userComments != null || userSelections != null)
-                {
-                    er = new EmailReporter(userComments, userSelections);
-                }
-                else
-                {
-                    er = new EmailReporter(null, null);
-                }
+                EmailReporter er = new EmailReporter(userComments, userSelections);
                 // An exception here is caught below and turned into ExceptionOccurred, so callers
                 // always get a result back rather than a throw.
                 sr = er.ReportEmail();
@@ -283,8 +273,7 @@ namespace PelneRix
         /// </summary>
         private void ProcessSuspiciousEmailForUnitTest()
         {
-            ConfigurationManager.Instance.UserSettings.IncrementSetting("c2", true);
-            return;
+            ConfigurationManager.Instance.UserSettings.IncrementSetting(Settings.c2, true);
         }
         #endregion Unit test internal methods
 

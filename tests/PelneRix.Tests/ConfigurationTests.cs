@@ -97,7 +97,7 @@ namespace PelneRix.Tests
                 File.Delete(TestEnvironment.LanguagePath);
                 Configuration.Load(TestEnvironment.Armor);
                 Assert.Equal("en-US", Configuration.Language.LanguageToUse);
-                Assert.False(Configuration.Language.DoesSettingExists("RibbonLabel"));
+                Assert.False(Configuration.Language.SettingExists("RibbonLabel"));
             }
             finally
             {

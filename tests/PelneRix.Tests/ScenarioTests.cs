@@ -49,7 +49,7 @@ namespace PelneRix.Tests
                 Uri uri = recognised.ContainsOnlyLegacyHeaders
                     ? new Uri(processor.LegacyFenvaVioHeaderUri)
                     : new Uri(processor.SimulatorURL + "/email");
-                Assert.Equal(StatusCode.Success, new ScenarioCheckin(uri).DoCheckIn(true).StatusCode);
+                Assert.Equal(StatusCode.Success, new ScenarioCheckIn(uri).DoCheckIn(true).StatusCode);
 
                 Uri request = Assert.Single(server.Requests);
                 Assert.Equal(legacyOnly ? "/sim/r1" : "/t-77/email", request.AbsolutePath);

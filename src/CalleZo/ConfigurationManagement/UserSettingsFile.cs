@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using CalleZo.Common.Logging.Constants;
 
 namespace CalleZo.ConfigurationManagement
 {
@@ -16,7 +17,7 @@ namespace CalleZo.ConfigurationManagement
         /// <summary>
         /// LoggingUtil's own default level: trace and event log take all messages.
         /// </summary>
-        public const int DEFAULT_TRACE_LEVEL = 10;
+        public const int DEFAULT_TRACE_LEVEL = UserConfiguredLogLevel.TRACE_AND_EVENT_ALL_LOG_LEVELS;
 
         /// <summary>
         /// Trace.txt is rotated at start-up once it reaches this many bytes.

@@ -69,7 +69,7 @@ namespace CalleZo.ConfigurationManagement
         /// <summary>
         /// True when the element is present, whatever its text.
         /// </summary>
-        public bool DoesSettingExists(string name)
+        public bool SettingExists(string name)
         {
             lock (_lock)
             {

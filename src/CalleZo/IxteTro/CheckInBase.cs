@@ -183,7 +183,7 @@ namespace CalleZo.IxteTro
             ConfigurationManager.Instance.UserSettings.UpdateSetting(Settings.RegDate, regDate, true);
             // Must stay equal to the version string compared in NeedsRegistrationCheckIn, or
             // registration is repeated on every check.
-            ConfigurationManager.Instance.UserSettings.UpdateSetting(Settings.RegVersion, "5.0.4", true);
+            ConfigurationManager.Instance.UserSettings.UpdateSetting(Settings.RegVersion, ProductConstants.PRODUCT_VERSION_OUTLOOK, true);
             // LastCheckInTime uses a sortable "yyyy-MM-dd HH:mm:ss" local time that
             // IntervalCheckIn reads back with Convert.ToDateTime.
             var lastCheckInTime = ByteArrayConvertors.ConvertByteArrayToHexString(TalvivioCryptography.EncryptTextToMemory(string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now)));
@@ -219,12 +219,12 @@ namespace CalleZo.IxteTro
 
             // With c1=5, c2=0 the query reads "c1=5&c2=0&v=5.0&b=4&t=...&s=...&a=...".
             var urlParameters = string.Format("c1={0}&c2={1}&v={2}{3}{4}&b={5}&t={6}&s={7}&a={8}",
-                    c1.ToString(),
-                    c2.ToString(),
-                    5,
-                    Uri.EscapeUriString(".").ToString(),
-                    "0",
-                    4,
+                    c1,
+                    c2,
+                    ProductConstants.ProductVersionMajor,
+                    Uri.EscapeUriString("."),
+                    ProductConstants.ProductVersionMinor,
+                    ProductConstants.ProductVersionBuild,
                     Uri.EscapeUriString(ConfigurationManager.Instance.Settings.GetSetting("Token")),
                     Uri.EscapeUriString(ConfigurationManager.Instance.UserSettings.GetSetting(Settings.Serial)),
                     Uri.EscapeUriString(ConfigurationManager.Instance.UserSettings.GetSetting(Settings.Armor)));

@@ -80,9 +80,9 @@ namespace CalleZo.ReportSuspiciousEmail
             //
             // If the setting is true, create a zip archive and attach it to the email.
             //
-            if (((XmlSettingsFileBase)ConfigurationManager.Instance.Settings).
+            if (ConfigurationManager.Instance.Settings.
                 GetSettingAsBool("ZipEnabled", false) ||
-                ((XmlSettingsFileBase)ConfigurationManager.Instance.Settings).
+                ConfigurationManager.Instance.Settings.
                 GetSettingAsBool("ZipPasswordProtect", false))
             {
                 // Either zip setting routes through the zipping path, because password protection

@@ -44,8 +44,7 @@ namespace CalleZo.ReportSuspiciousEmail
 
             // Get and validate the email address to email.
             if (string.IsNullOrWhiteSpace(
-                ((XmlSettingsFileBase)
-                    ConfigurationManager.Instance.Settings).
+                ConfigurationManager.Instance.Settings.
                 GetSetting("ReportingEmailAddress", null)))
             {
                 // Throwing here aborts the whole report before any Outlook item exists.
@@ -54,15 +53,13 @@ namespace CalleZo.ReportSuspiciousEmail
             }
 
             if (!ReporterRegEx.IsDataValid<EmailRegEx>(
-                ((XmlSettingsFileBase)
-                    ConfigurationManager.Instance.Settings).
+                ConfigurationManager.Instance.Settings.
                 GetSetting("ReportingEmailAddress", null)))
             {
                 throw new Exception($"The reporting email address is not a valid SMTP address.");
             }
 
-            DestinationEmailAddress = ((XmlSettingsFileBase)
-                ConfigurationManager.Instance.Settings).
+            DestinationEmailAddress = ConfigurationManager.Instance.Settings.
                     GetSetting("ReportingEmailAddress", null);
         }
 
@@ -88,8 +85,7 @@ namespace CalleZo.ReportSuspiciousEmail
             //
             // Get the subject prefix we should use.
             //
-            string subjectPrefix = ((XmlSettingsFileBase)
-                                    ConfigurationManager.Instance.Language).
+            string subjectPrefix = ConfigurationManager.Instance.Language.
                                         GetSetting(
                                             "txtReportingEmailSubject", null);
             var outputSubject = string.Empty;
@@ -102,18 +98,15 @@ namespace CalleZo.ReportSuspiciousEmail
             bool includeOriginalSubject = false;
             // A missing or empty setting means the original subject is included; only an explicit
             // false removes it.
-            if (((XmlSettingsFileBase)
-                ConfigurationManager.Instance.Settings).
-                DoesSettingExists(
+            if (ConfigurationManager.Instance.Settings.
+                SettingExists(
                     "IncludeOriginalSubject") &&
                 !string.IsNullOrEmpty(
-                    ((XmlSettingsFileBase)
-                        ConfigurationManager.Instance.Settings).
+                    ConfigurationManager.Instance.Settings.
                         GetSetting(
                             "IncludeOriginalSubject", null)))
             {
-                includeOriginalSubject = ((XmlSettingsFileBase)
-                                          ConfigurationManager.Instance.Settings).
+                includeOriginalSubject = ConfigurationManager.Instance.Settings.
                                           GetSettingAsBool(
                                               "IncludeOriginalSubject",
                                               false);
@@ -137,7 +130,7 @@ namespace CalleZo.ReportSuspiciousEmail
                 }
                 else
                 {
-                    outputSubject = subjectPrefix ?? "";
+                    outputSubject = subjectPrefix;
                 }
             }
             else if (includeOriginalSubject)
@@ -159,8 +152,7 @@ namespace CalleZo.ReportSuspiciousEmail
             var bodyStringBuilder = new StringBuilder();
 
             // Add the Reporter Agent Section.
-            if (((XmlSettingsFileBase)
-                    ConfigurationManager.Instance.Settings).
+            if (ConfigurationManager.Instance.Settings.
                         GetSettingAsBool("EmailSections/ReporterAgent", true))
             {
                 var reporterAgentSection = new EmailReportSections.ReporterAgent();
@@ -196,7 +188,7 @@ namespace CalleZo.ReportSuspiciousEmail
             }
 
             // Add the Headers section.
-            if (((XmlSettingsFileBase)ConfigurationManager.Instance.Settings).
+            if (ConfigurationManager.Instance.Settings.
                 GetSettingAsBool("EmailSections/Headers", true))
             {
                 var headersSection = new EmailReportSections.Headers();
@@ -208,7 +200,7 @@ namespace CalleZo.ReportSuspiciousEmail
             }
 
             // Add the report counts.
-            if (((XmlSettingsFileBase)ConfigurationManager.Instance.Settings).
+            if (ConfigurationManager.Instance.Settings.
                 GetSettingAsBool("EmailSections/ReportCounts", true))
             {
                 var reporterCountsSection = new EmailReportSections.ReporterCounts();
@@ -217,7 +209,7 @@ namespace CalleZo.ReportSuspiciousEmail
             }
 
             // Add the Parent Folder section.
-            if (((XmlSettingsFileBase)ConfigurationManager.Instance.Settings).
+            if (ConfigurationManager.Instance.Settings.
                 GetSettingAsBool("EmailSections/ParentFolder", true))
             {
                 var parentFolderSection = new EmailReportSections.ParentFolder();
@@ -227,7 +219,7 @@ namespace CalleZo.ReportSuspiciousEmail
             }
 
             // Add the URL Summary Section.
-            if (((XmlSettingsFileBase)ConfigurationManager.Instance.Settings).
+            if (ConfigurationManager.Instance.Settings.
                 GetSettingAsBool("EmailSections/URLSummary", true))
             {
                 var urlSummarySection = new EmailReportSections.URLSummary();
@@ -244,7 +236,7 @@ namespace CalleZo.ReportSuspiciousEmail
             //
             // See if there were any attachments and add an attachment section if there were.
             //
-            if (((XmlSettingsFileBase)ConfigurationManager.Instance.Settings).
+            if (ConfigurationManager.Instance.Settings.
                 GetSettingAsBool("EmailSections/Attachments", true))
             {
                 var attachmentsSection = new EmailReportSections.Attachments();

@@ -89,9 +89,7 @@ namespace CalleZo.ReportSuspiciousEmail
         /// <returns>An Outlook email to send to the SOC as an attachment.</returns>
         private _MailItem GetOutlookMailItemForSOC()
         {
-            var emailForSOC = new EmailForSOC(SuspiciousEmailInformation, UserComments, UserSelections);
-
-            return emailForSOC.CreateOutlookMailItemForSOC();
+            return new EmailForSOC(SuspiciousEmailInformation, UserComments, UserSelections).CreateOutlookMailItemForSOC();
         }
 
         /// <summary>
@@ -109,10 +107,10 @@ namespace CalleZo.ReportSuspiciousEmail
                 {
                     // When the setting is absent, DeleteAfterSubmit is left untouched and
                     // Outlook's own default applies.
-                    if (((XmlSettingsFileBase)ConfigurationManager.Instance.Settings).
-                        DoesSettingExists("DeleteReportAfterReporting"))
+                    if (ConfigurationManager.Instance.Settings.
+                        SettingExists("DeleteReportAfterReporting"))
                     {
-                        if (((XmlSettingsFileBase)ConfigurationManager.Instance.Settings).
+                        if (ConfigurationManager.Instance.Settings.
                             GetSettingAsBool(
                                 "DeleteReportAfterReporting",
                                 false))

@@ -58,8 +58,7 @@ namespace CalleZo.ReportSuspiciousEmail
         {
             get
             {
-                return ((XmlSettingsFileBase)
-                    ConfigurationManager.Instance.Settings).
+                return ConfigurationManager.Instance.Settings.
                 GetSettingAsBool("ZipPasswordProtect", false);
             }
         }
@@ -100,7 +99,7 @@ namespace CalleZo.ReportSuspiciousEmail
             //
             // Set the name of the zipped file
             //
-            var fullFilePathNameToTempZIPile = fullFilePathNameToTempMSGFile.Replace(
+            var fullFilePathNameToTempZIPFile = fullFilePathNameToTempMSGFile.Replace(
                 oldValue: ".msg",
                 newValue: ".zip");
 
@@ -124,7 +123,7 @@ namespace CalleZo.ReportSuspiciousEmail
                 //
                 try
                 {
-                    CreateZippedOutlookEmail(seven, fullFilePathNameToTempZIPile, fullFilePathNameToTempMSGFile);
+                    CreateZippedOutlookEmail(seven, fullFilePathNameToTempZIPFile, fullFilePathNameToTempMSGFile);
 
                     // Log DEBUG message
                     LoggingUtil.LogDebug("Successfully created zipped email.");
@@ -132,12 +131,12 @@ namespace CalleZo.ReportSuspiciousEmail
                     //
                     // Attach the file to the email.
                     //
-                    OutlookMailItemForSOC.Attachments.Add(fullFilePathNameToTempZIPile,
+                    OutlookMailItemForSOC.Attachments.Add(fullFilePathNameToTempZIPFile,
                         OlAttachmentType.olByValue,
                         Type.Missing,
                         Type.Missing);
 
-                    File.Delete(fullFilePathNameToTempZIPile);
+                    File.Delete(fullFilePathNameToTempZIPFile);
                     // Returning here still runs the finally block, which removes any leftover temp
                     // files.
                     return;
@@ -168,7 +167,7 @@ namespace CalleZo.ReportSuspiciousEmail
                     //
                     // Attempt to create the zip file again.
                     //
-                    CreateZippedOutlookEmail(seven, fullFilePathNameToTempZIPile, fullFilePathNameToTempMSGFile);
+                    CreateZippedOutlookEmail(seven, fullFilePathNameToTempZIPFile, fullFilePathNameToTempMSGFile);
 
                     // Log DEBUG message
                     LoggingUtil.LogDebug("Successfully created zip file(2nd try).");
@@ -176,12 +175,12 @@ namespace CalleZo.ReportSuspiciousEmail
                     //
                     // Attach the file to the email. 
                     //
-                    OutlookMailItemForSOC.Attachments.Add(fullFilePathNameToTempZIPile,
+                    OutlookMailItemForSOC.Attachments.Add(fullFilePathNameToTempZIPFile,
                         OlAttachmentType.olByValue,
                         Type.Missing,
                         Type.Missing);
 
-                    File.Delete(fullFilePathNameToTempZIPile);
+                    File.Delete(fullFilePathNameToTempZIPFile);
                 }
                 catch (System.Exception e)
                 {
@@ -212,13 +211,13 @@ namespace CalleZo.ReportSuspiciousEmail
             {
                 EnsureTempFilesAreDeleted(
                 fullFilePathNameToTempMSGFile,
-                fullFilePathNameToTempZIPile);
+                fullFilePathNameToTempZIPFile);
             }
         }
 
         private void CreateZippedOutlookEmail(
             SevenZip.SevenZipCompressor sevenZipCompressor,
-            string fullFilePathNameToTempZIPile,
+            string fullFilePathNameToTempZIPFile,
             string fullFilePathNameToTempMSGFile)
         {
             LoggingUtil.LogDebug($"Compressing file '{fullFilePathNameToTempMSGFile}'. PasswordProtect = {PasswordProtect}");
@@ -230,7 +229,7 @@ namespace CalleZo.ReportSuspiciousEmail
             {
                 // The archive password is a fixed value, so recipients must know it out of band.
                 sevenZipCompressor.CompressFilesEncrypted(
-                fullFilePathNameToTempZIPile,
+                fullFilePathNameToTempZIPFile,
                 "<ZIP_PASSWORD_PLACEHOLDER>",
                 new[] { fullFilePathNameToTempMSGFile });
             }
@@ -238,7 +237,7 @@ namespace CalleZo.ReportSuspiciousEmail
             {
                 // A null password produces an ordinary, unencrypted archive.
                 sevenZipCompressor.CompressFilesEncrypted(
-                fullFilePathNameToTempZIPile,
+                fullFilePathNameToTempZIPFile,
                 null,
                 new[] { fullFilePathNameToTempMSGFile });
             }
@@ -270,12 +269,12 @@ namespace CalleZo.ReportSuspiciousEmail
             //
             // Get the temp path and ensure no invalid path chars are in the path.
             //
-            string fullFilePathWithProcessedSubject = RemoveInvalidCharactersFromFilePath(Path.GetTempPath());
+            string tempDirectoryPath = RemoveInvalidCharactersFromFilePath(Path.GetTempPath());
 
             //
             // Get the full file path + the file name using the File name without the illegal chars.
             // 
-            var fullFilePathNameToSavedMSGFile = Path.Combine(fullFilePathWithProcessedSubject, fileNameWithoutPath);
+            var fullFilePathNameToSavedMSGFile = Path.Combine(tempDirectoryPath, fileNameWithoutPath);
 
             //
             // If the full file path was too long then we need to truncate and remove the appropriate number of chars
@@ -313,7 +312,7 @@ namespace CalleZo.ReportSuspiciousEmail
                         lengthToTruncatedFileName);
 
                 fullFilePathNameToSavedMSGFile = Path.Combine(
-                    fullFilePathWithProcessedSubject,
+                    tempDirectoryPath,
                     fileNameWithoutPathTruncated + ".msg");
             }
 
@@ -324,17 +323,17 @@ namespace CalleZo.ReportSuspiciousEmail
         /// This method's purpose is to ensure we clean up temp files.
         /// </summary>
         /// <param name="fullFilePathNameToTempMSGFile"></param>
-        /// <param name="fullFilePathNameToTempZIPile"></param>
+        /// <param name="fullFilePathNameToTempZIPFile"></param>
         private void EnsureTempFilesAreDeleted(
             string fullFilePathNameToTempMSGFile,
-            string fullFilePathNameToTempZIPile)
+            string fullFilePathNameToTempZIPFile)
         {
             //
             // Confirm we're cleaning up after ourselves with the MSG file that's been DevSkim excluded.
             //
             EnsureTempFileIsDeleted(fullFilePathNameToTempMSGFile); // DevSkim: ignore DS189424
 
-            EnsureTempFileIsDeleted(fullFilePathNameToTempZIPile);
+            EnsureTempFileIsDeleted(fullFilePathNameToTempZIPFile);
         }
 
         /// <summary>

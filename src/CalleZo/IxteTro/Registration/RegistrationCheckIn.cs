@@ -2,6 +2,7 @@ namespace CalleZo.IxteTro.Registration
 {
     using System;
 
+    using CalleZo.Common;
     using CalleZo.Common.Utilities;
     using CalleZo.ConfigurationManagement;
     using CalleZo.Cryptography;
@@ -29,7 +30,7 @@ namespace CalleZo.IxteTro.Registration
             }
 
             if (string.IsNullOrWhiteSpace(ConfigurationManager.Instance.UserSettings.GetSetting(Settings.RegVersion))
-                || !ConfigurationManager.Instance.UserSettings.GetSetting(Settings.RegVersion).Equals("5.0.4"))
+                || !ConfigurationManager.Instance.UserSettings.GetSetting(Settings.RegVersion).Equals(ProductConstants.PRODUCT_VERSION_OUTLOOK))
             {
                 return true;
             }

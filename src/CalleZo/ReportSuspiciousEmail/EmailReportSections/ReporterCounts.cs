@@ -12,7 +12,7 @@ namespace CalleZo.ReportSuspiciousEmail.EmailReportSections
         /// </summary>
         public string GetSection()
         {
-            var userSettings = (XmlSettingsFileBase)ConfigurationManager.Instance.UserSettings;
+            var userSettings = ConfigurationManager.Instance.UserSettings;
 
             return SectionHeading.Start("Reporter Counts").
                 AppendLine("c1: " + userSettings.GetSetting(Settings.c1, "0")).
