@@ -33,7 +33,7 @@ namespace OutlookStandIn
             PropertyAccessor = new PropertyAccessor(GetProperty);
         }
 
-        internal NameSpace Store { get; set; }
+        internal NameSpace Mailbox { get; set; }
 
         /// <summary>The message as read from its file; null for an item created here.</summary>
         internal string Original { get; set; }
@@ -91,14 +91,14 @@ namespace OutlookStandIn
         {
             if (Parent == null)
             {
-                Store.DefaultFolder(Ol.OlDefaultFolders.olFolderDrafts).Add(this);
+                Mailbox.DefaultFolder(Ol.OlDefaultFolders.olFolderDrafts).Add(this);
             }
             LastModificationTime = DateTime.Now;
         }
 
         public void Delete()
         {
-            Folder deletedItems = Store?.DefaultFolder(Ol.OlDefaultFolders.olFolderDeletedItems);
+            Folder deletedItems = Mailbox?.DefaultFolder(Ol.OlDefaultFolders.olFolderDeletedItems);
             if (Parent == null || Parent == deletedItems)
             {
                 (Parent as Folder)?.Remove(this);
@@ -121,8 +121,8 @@ namespace OutlookStandIn
             {
                 throw new COMException("Outlook does not recognize one or more names.", unchecked((int)0x80004005));
             }
-            Sender = (AddressEntry)Store.CurrentUser.AddressEntry;
-            string folder = Store.Application.SentFilesFolder;
+            Sender = (AddressEntry)Mailbox.CurrentUser.AddressEntry;
+            string folder = Mailbox.Application.SentFilesFolder;
             Directory.CreateDirectory(folder);
             string name = new string(Subject.Where(c => !System.IO.Path.GetInvalidFileNameChars().Contains(c)).Take(60).ToArray());
             File.WriteAllText(System.IO.Path.Combine(folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff", CultureInfo.InvariantCulture) + " " + name + ".eml"), MailFile.Format(this));
@@ -132,7 +132,7 @@ namespace OutlookStandIn
             }
             else
             {
-                Store.DefaultFolder(Ol.OlDefaultFolders.olFolderSentMail).Add(this);
+                Mailbox.DefaultFolder(Ol.OlDefaultFolders.olFolderSentMail).Add(this);
             }
         }
 
@@ -375,7 +375,7 @@ namespace OutlookStandIn
                 return item.Original;
             }
             var text = new StringBuilder();
-            AddressEntry sender = item.Sender ?? (AddressEntry)item.Store?.CurrentUser.AddressEntry;
+            AddressEntry sender = item.Sender ?? (AddressEntry)item.Mailbox?.CurrentUser.AddressEntry;
             if (sender != null)
             {
                 text.Append("From: ").Append(Mailbox(sender.Name, sender.SmtpAddress)).Append("\r\n");

@@ -51,7 +51,7 @@ namespace OutlookStandIn
             {
                 throw new COMException("The stand-in creates mail items only.", unchecked((int)0x80004001));
             }
-            return new MailItem { Store = Mailbox };
+            return new MailItem { Mailbox = Mailbox };
         }
 
         public Ol.NameSpace GetNamespace(string Type)
@@ -80,12 +80,12 @@ namespace OutlookStandIn
             CurrentUser = new Recipient(userName, address, 0, new AddressEntry(userName, address, exchange ? "EX" : "SMTP", smtpAddress));
             Accounts = new Accounts(new Account(smtpAddress));
             Root = new Folder(smtpAddress, this, @"\\" + smtpAddress) { WebViewOn = true };
-            foreach (var folder in new[] {
+            foreach (var (folderType, name) in new[] {
                 (Ol.OlDefaultFolders.olFolderInbox, "Inbox"), (Ol.OlDefaultFolders.olFolderDeletedItems, "Deleted Items"),
                 (Ol.OlDefaultFolders.olFolderJunk, "Junk Email"), (Ol.OlDefaultFolders.olFolderOutbox, "Outbox"),
                 (Ol.OlDefaultFolders.olFolderSentMail, "Sent Items"), (Ol.OlDefaultFolders.olFolderDrafts, "Drafts") })
             {
-                _folders[folder.Item1] = new Folder(folder.Item2, Root, Root.FolderPath + @"\" + folder.Item2);
+                _folders[folderType] = new Folder(name, Root, Root.FolderPath + @"\" + name);
             }
         }
 
@@ -122,10 +122,10 @@ namespace OutlookStandIn
             Name = name;
             Parent = parent;
             FolderPath = folderPath;
-            Store = parent as NameSpace ?? ((Folder)parent).Store;
+            Mailbox = parent as NameSpace ?? ((Folder)parent).Mailbox;
         }
 
-        internal NameSpace Store { get; }
+        internal NameSpace Mailbox { get; }
 
         public string EntryID { get; } = NewEntryID();
 
@@ -149,7 +149,7 @@ namespace OutlookStandIn
             (item.Parent as Folder)?.Remove(item);
             _items.List.Add(item);
             item.Parent = this;
-            item.Store = Store;
+            item.Mailbox = Mailbox;
             return item;
         }
 
@@ -237,7 +237,7 @@ namespace OutlookStandIn
 
         public string Caption => CurrentFolder.Parent is NameSpace
             ? "Outlook Today - " + CurrentFolder.Name
-            : CurrentFolder.Name + " - " + ((Folder)CurrentFolder).Store.Root.Name;
+            : CurrentFolder.Name + " - " + ((Folder)CurrentFolder).Mailbox.Root.Name;
 
         public void Select(params object[] items)
         {

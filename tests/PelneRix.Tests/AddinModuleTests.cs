@@ -26,7 +26,7 @@ namespace PelneRix.Tests
             InspectorButton = "adxRibbonButton_5a90f7f74ffe4c28960603ec85dc6f29",
             ContextMenuButton = "adxRibbonButton_9256f6b4745e4fa3a604a3f6b1a83ceb";
 
-        public static string TracePath => Path.Combine(TestEnvironment.AppData, "Trace.txt");
+        public static string TracePath => Path.Combine(TestEnvironment.AppData, LoggingUtil.TRACE_FILE_NAME);
 
         public static AddinModule Started(OutlookStandIn.Application outlook, int majorVersion)
         {
@@ -71,7 +71,7 @@ namespace PelneRix.Tests
 
     public class AddinModuleTests
     {
-        // Job 2: start-up.
+        // Start-up.
         [Fact]
         public void StartingWithTheShippedSettingsRefusesWithoutAnExpDateAndHidesEverything()
         {
@@ -161,7 +161,7 @@ namespace PelneRix.Tests
                     Assert.Equal(new[] { ButtonImages.Report32Image, ButtonImages.Report32Image, ButtonImages.Report16Image },
                         new[] { Hosted.ExplorerButton, Hosted.InspectorButton, Hosted.ContextMenuButton }.Select(id => ((ADXRibbonButton)module.FindRibbonControl(id)).Glyph));
 
-                    bool legacy = majorVersion < 14;
+                    bool legacy = majorVersion < (int)OutlookVersion.OUTLOOK_2010;
                     Assert.Equal(legacy ? "Melden" : "Report Phishing", Hosted.CommandBarButton(module, false).Caption);
                     Assert.Equal(legacy ? "Tip" : null, Hosted.CommandBarButton(module, false).TooltipText);
                     Assert.Equal(legacy ? "Melden" : "Report Phishing", Hosted.CommandBarButton(module, true).Caption);
@@ -197,7 +197,7 @@ namespace PelneRix.Tests
             }
         }
 
-        // Job 6: command bars on Outlook 2007 and older.
+        // Command bars on Outlook 2007 and older.
         [Fact]
         public void OnOutlook2007TheCommandBarButtonsFollowTheSelection()
         {
@@ -253,7 +253,7 @@ namespace PelneRix.Tests
             }
         }
 
-        // Job 14: shutdown.
+        // Shutdown.
         [Fact]
         public void QuitOnSystemShutdownFinalizesAndWritesLanguageEventOrderAndCachedLogs()
         {

@@ -20,8 +20,6 @@ namespace PelneRix.Tests
 {
     public class CheckInTests
     {
-        private const string ExplorerButton = "adxRibbonButton_513f5bcb7e4d49f7bc81b66ef6709be7";
-
         private static XmlSettingsFileBase UserSettings => ConfigurationManager.Instance.UserSettings;
 
         [Fact]
@@ -107,7 +105,7 @@ namespace PelneRix.Tests
 
                 // Under Mono the report itself stops at the WPF dialog (followed through the code);
                 // the interval check-in follows the report whatever its outcome.
-                ((ADXRibbonButton)module.FindRibbonControl(ExplorerButton)).DoClick(outlook.Explorer);
+                ((ADXRibbonButton)module.FindRibbonControl(Hosted.ExplorerButton)).DoClick(outlook.Explorer);
 
                 Assert.True(SpinWait.SpinUntil(() => UserSettings.GetSetting(Settings.LastCheckInTime) != "", 30000));
                 Assert.StartsWith("/checkin?c1=0&c2=", server.Requests.Single().PathAndQuery);

@@ -225,7 +225,7 @@ namespace PelneRix.Tests
                 var module = new AddinModule();
                 ADXAppDomain.Guard(() => throw new InvalidOperationException("Thrown in a handler.", new FormatException("The cause.")));
                 // WM_UPDATE_CONTROLS before the host is set: an Outlook 2007 code path that fails and is caught.
-                module.SendMessage(0x400 + 0x461);
+                module.SendMessage(Hosted.WM_UPDATE_CONTROLS);
 
                 string trace = logging.Read();
                 Assert.Contains("An Unhandled ADXAppDomain Exception has occurred.", trace);

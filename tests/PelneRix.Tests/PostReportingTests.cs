@@ -119,8 +119,8 @@ namespace PelneRix.Tests
         }
 
         [Theory]
-        [InlineData(-2147221246, "The messaging Service Provider does not support this.", true)]
-        [InlineData(-2147221246, "The operation failed.", false)]
+        [InlineData(PostReportingProcessor.HResultForMoveFailureWhenUsingGSSMO, "The messaging Service Provider does not support this.", true)]
+        [InlineData(PostReportingProcessor.HResultForMoveFailureWhenUsingGSSMO, "The operation failed.", false)]
         [InlineData(-2147467259, "The service provider does not support this.", false)]
         public void AMoveIsTakenAsRefusedByAGSuiteSyncAccountOnlyForItsErrorCodeAndMessage(int hResult, string message, bool expected)
         {

@@ -9,7 +9,7 @@ namespace PelneRix.Tests
 {
     public class RibbonTests
     {
-        // Job 4: ribbon loading.
+        // Ribbon loading.
         [Fact]
         public void LoadingTheRibbonsShowsTheTabsAndHoldsTheExplorerButtonOffUntilStartUpSucceeds()
         {
@@ -42,7 +42,7 @@ namespace PelneRix.Tests
             }
         }
 
-        // Job 5: button and group properties.
+        // Button and group properties.
         [Fact]
         public void ButtonsAndGroupsTakeTheLanguageFileTextsAndEnableForOneMailItem()
         {
@@ -104,7 +104,7 @@ namespace PelneRix.Tests
             }
         }
 
-        // Job 7: Outlook Today.
+        // Outlook Today.
         [Fact]
         public void SwitchingToOutlookTodayTurnsTheExplorerButtonOff()
         {
