@@ -158,12 +158,12 @@ namespace PelneRix
                                 checkInUri = new Uri(scenarioProcessor.SimulatorURL + "/email");
                             }
 
-                            ScenarioCheckIn scenarioCheckin = new ScenarioCheckIn(checkInUri);
+                            ScenarioCheckIn scenarioCheckIn = new ScenarioCheckIn(checkInUri);
                             // A failed check-in does not stop scenario handling by itself. A
                             // failure on an email with new headers, or a non-offline failure on a
                             // legacy-only email, still falls through to
                             // DoRemainingScenarioEmailProcessing and returns true.
-                            StatusResult checkInReportResult = scenarioCheckin.DoCheckIn(PROCESSED_AS_A_SCENARIO);
+                            StatusResult checkInReportResult = scenarioCheckIn.DoCheckIn(PROCESSED_AS_A_SCENARIO);
 
                             if ((checkInReportResult.StatusCode != StatusCode.Success) &&
                                 isScenarioResult.ContainsOnlyLegacyHeaders)
